@@ -1,0 +1,28 @@
+using System;
+
+namespace GuavaData {
+    public class Common {
+        public static string Wrap(object o) {
+            // Checked first, so a column reference is emitted as its alias without quotes.
+            if (o is ColumnReference)
+                return (o as ColumnReference).columnAlias;
+            // Embedded quotes are doubled, so O'Brien becomes 'O''Brien'.
+            if (o is string)
+                return "'" + o.ToString().Replace("'", "''") + "'";
+            if (o is Guid)
+                return "'" + o.ToString() + "'";
+            if (o is DateTime)
+                return "'" + o.ToString() + "'";
+            if (o is DBNull)
+                return "NULL";
+            if (o is bool)
+            {
+                return (o.Equals(true)) ? "1" : "0";
+            }
+            if (o == null)
+                return "NULL";
+
+            return (o.ToString() == null) ? "" : o.ToString();
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+
+namespace GuavaData
+{
+    /// <summary>
+    /// Query step that wraps another query so it can be checked for errors.
+    /// </summary>
+    public class Error : Operator
+    {
+        private Operator query;
+        public Operator Query { get { return query; } set { query = value; } }
+
+        public Error(Operator query)
+        {
+            // Only query operators can be wrapped. Error reports isQuery as false, so an Error can
+            // never wrap another Error.
+            if (!query.isQuery)
+                throw new Exception("Cannot perform an error check on objects that are not queries.");
+            this.query = query;
+        }
+
+        public override void NotifyChange(Operator old, Operator newOp)
+        {
+            // The object casts force a reference comparison, so an overloaded == on Operator
+            // cannot match a merely equal operator.
+            if ((object)query == (object)old)
+                query = newOp;
+        }
+
+        public override bool isQuery
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public override SqlText Visit(Provider qv)
+        {
+            // The cast picks Transform(Operator), because Provider has no overload for Error.
+            return qv.Transform((Operator)this);
+        }
+
+        public override void Visit(Transform t, Command c)
+        {
+            t.Expand(this, c);
+        }
+
+        public override Operator Clone()
+        {
+            // The wrapped query is cloned as well, so the copy never shares it with the original.
+            return new Error(query.Clone());
+        }
+
+        public override void Visit(Channel c, string table)
+        {
+            c.MapAliases((Operator)this, table);
+        }
+    }
+}

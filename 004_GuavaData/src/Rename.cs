@@ -1,0 +1,9 @@
+namespace GuavaData
+{
+    public class Rename :	Transform
+    {
+        public Rename()
+        {
+        }
+    }
+}
