@@ -213,7 +213,7 @@ namespace GuavaData
             // A provider child is not serialized. Other children come first, so the list runs from
             // the innermost transform outward.
             if(!(Child is SqlProvider))
-                rv = Child.ToXElement();
+                rv = (Child as Transform).ToXElement();
             rv.Add(transformData);
             return rv;
         }

@@ -1,5 +1,7 @@
 using GuavaData.Domain;
 using System;
+using String = System.String;
+using Boolean = System.Boolean;
 using System.Collections.Generic;
 using System.Linq;
 

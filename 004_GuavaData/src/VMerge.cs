@@ -1,4 +1,6 @@
 using System;
+using String = System.String;
+using Boolean = System.Boolean;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;

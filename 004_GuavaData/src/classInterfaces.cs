@@ -1,4 +1,6 @@
 using System;
+using String = System.String;
+using Boolean = System.Boolean;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Windows.Forms;
@@ -19,8 +21,8 @@ namespace GuavaData
         DialogResult LaunchForm(Guid gid, String form, Boolean bNew);
     }
 
-    public enum LaunchType { NA, Single, Multi, Root }
-    public enum ControlType { None, Entity, Attribute, Container, Extern }
+    public enum LaunchType { NA, Single, Multi, Root, Both }
+    public enum ControlType { None, Entity, Attribute, Container, Extern, Basic }
 
     /// <summary>
     /// Contract every form control exposes so it can be walked, bound and rendered. GComponents
@@ -83,11 +85,14 @@ namespace GuavaData
         SqlText Transform(AlterTableRename atr);
         SqlText Transform(AntiSemiJoin asj);
         SqlText Transform(ApplyOp a);
+        SqlText Transform(Check ch);
         SqlText Transform(CrossJoin cj);
         SqlText Transform(Delete d);
         SqlText Transform(DropColumn dc);
         SqlText Transform(DropElement de);
+        SqlText Transform(DropForeignKey dfk);
         SqlText Transform(DropTable dt);
+        SqlText Transform(Error er);
         SqlText Transform(Except e);
         SqlText Transform(Filter op);
         SqlText Transform(ForeignKey a);
