@@ -151,7 +151,8 @@ namespace GuavaData
             List<string> tables = new List<string>();
             String newCol = x.Attribute("newColumn").Value;
             foreach (XElement ch in x.Elements())
-                tables.Add(ch.Name.LocalName);
+                if (ch.Name.LocalName != "Function")
+                    tables.Add(ch.Name.LocalName);
             Function f = null;
             foreach (XElement ch in x.Elements())
                 if (ch.Name.LocalName == "Function" && ch.ToString() != "<Function />")

@@ -85,8 +85,9 @@ namespace GuavaData
             {
                 ls.Add(new AddColumnUnit(addColumn, new Domain.DateTime()));
                 ls.Add(new AddColumnUnit(deleteColumn, new Domain.DateTime()));
-                foreach (Guava g in deprecatedColumns[table])
-                    ls.Add(new DeprecatedColumnUnit(g));
+                if (deprecatedColumns.ContainsKey(table))
+                    foreach (Guava g in deprecatedColumns[table])
+                        ls.Add(new DeprecatedColumnUnit(g));
             }
         }
 

@@ -68,14 +68,14 @@ namespace GuavaData
         /// </summary>
         public static ClassSchema ParseXml(XmlDocument xd)
         {
-            String schemaName = xd["Schema"]["SchemaName"].InnerText;
-            String schemaComments = xd["Schema"]["SchemaComments"].InnerText;
+            String schemaName = xd["guava:Schema"]["guava:SchemaName"].InnerText;
+            String schemaComments = xd["guava:Schema"]["guava:SchemaComments"].InnerText;
             List<Column> cols = new List<Column>();
             // The loop casts every child to XmlElement, so a comment or whitespace node under
             // ColumnCollection throws InvalidCastException.
-            foreach (XmlElement colElem in xd["Schema"]["ColumnCollection"].ChildNodes)
+            foreach (XmlElement colElem in xd["guava:Schema"]["guava:ColumnCollection"].ChildNodes)
             {
-                String colName = colElem["ColumnName"].InnerText;
+                String colName = colElem["guava:ColumnName"].InnerText;
                 XmlElement domElem = colElem["Domain"];
                 String domType = domElem.GetAttribute("Type");
                 // A Type value matched by no branch adds nothing, so that column is dropped

@@ -11,8 +11,9 @@ namespace GuavaData {
                 return "'" + o.ToString().Replace("'", "''") + "'";
             if (o is Guid)
                 return "'" + o.ToString() + "'";
+            // Written in ISO form, which every database reads whatever the machine's culture.
             if (o is DateTime)
-                return "'" + o.ToString() + "'";
+                return "'" + ((DateTime)o).ToString("yyyy-MM-ddTHH:mm:ss") + "'";
             if (o is DBNull)
                 return "NULL";
             if (o is bool)

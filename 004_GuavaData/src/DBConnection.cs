@@ -257,6 +257,8 @@ namespace GuavaData
         }
         public static DataTable getColumns()
         {
+            if (provider == MYSQL_PROVIDER || provider == POSTGRES_PROVIDER)
+                return QueryCurrentSchema("SELECT table_name AS \"TABLE_NAME\", column_name AS \"COLUMN_NAME\" FROM information_schema.columns WHERE table_schema = " + CurrentSchema + " ORDER BY table_name, ordinal_position", null);
             Open();
             string[] res = new string[3];
             res[0] = catalog;
@@ -268,6 +270,8 @@ namespace GuavaData
         }
         public static DataTable getForeignKeys()
         {
+            if (provider == MYSQL_PROVIDER || provider == POSTGRES_PROVIDER)
+                return QueryCurrentSchema("SELECT constraint_name AS \"CONSTRAINT_NAME\" FROM information_schema.table_constraints WHERE table_schema = " + CurrentSchema + " AND constraint_type = @type", "FOREIGN KEY");
             Open();
             string[] x = new string[4];
             x[0] = catalog;
@@ -279,10 +283,45 @@ namespace GuavaData
         }
         public static DataTable getTriggers()
         {
+            if (provider == MYSQL_PROVIDER || provider == POSTGRES_PROVIDER)
+                return QueryCurrentSchema("SELECT DISTINCT trigger_name AS name FROM information_schema.triggers WHERE trigger_schema = " + CurrentSchema, null);
             Open();
             DataTable res = ExecuteQuery("select name from sys.triggers").Tables[0];
             Close();
             return res;
+        }
+        /// <summary>
+        /// The function that names the schema of the current database: MySQL's database, or
+        /// PostgreSQL's current schema.
+        /// </summary>
+        private static string CurrentSchema
+        {
+            get { return provider == MYSQL_PROVIDER ? "DATABASE()" : "current_schema()"; }
+        }
+
+        /// <summary>
+        /// Reads the information schema of MySQL or PostgreSQL, with type as the @type parameter.
+        /// </summary>
+        private static DataTable QueryCurrentSchema(string sql, string type)
+        {
+            Open();
+            DbCommand cmd;
+            if (provider == MYSQL_PROVIDER)
+                cmd = new MySqlCommand(sql.Replace("\"", "`"), conn as MySqlConnection);
+            else
+                cmd = new NpgsqlCommand(sql, conn as NpgsqlConnection);
+            if (type != null)
+            {
+                DbParameter p = cmd.CreateParameter();
+                p.ParameterName = "@type";
+                p.Value = type;
+                cmd.Parameters.Add(p);
+            }
+            DataTable dt = new DataTable();
+            using (DbDataReader reader = cmd.ExecuteReader())
+                dt.Load(reader);
+            Close();
+            return dt;
         }
         public static Channel ChannelFromDB()
         {

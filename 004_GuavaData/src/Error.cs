@@ -37,8 +37,7 @@ namespace GuavaData
 
         public override SqlText Visit(Provider qv)
         {
-            // The cast picks Transform(Operator), because Provider has no overload for Error.
-            return qv.Transform((Operator)this);
+            return qv.Transform(this);
         }
 
         public override void Visit(Transform t, Command c)

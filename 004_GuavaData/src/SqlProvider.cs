@@ -563,7 +563,7 @@ namespace GuavaData
 
         /// <summary>
         /// Builds NOT EXISTS from the inner side, and the join type chooses which child is outer.
-        /// The join condition is written to both the inner WHERE and the outer WHERE.
+        /// The join condition is written to the inner WHERE.
         /// </summary>
         public SqlText Transform(AntiSemiJoin asj)
         {
@@ -594,9 +594,9 @@ namespace GuavaData
                 oSt.Where.Insert(0, "(");
                 oSt.Where.Append(") AND ");
             }
-            oSt.Where.Append(asj.JoinCondition);
-            oSt.Where.Append("NOT EXISTS ");
+            oSt.Where.Append("NOT EXISTS (");
             oSt.Where.Append(iSt.ToString());
+            oSt.Where.Append(")");
 
             return oSt;
         }
@@ -753,8 +753,7 @@ namespace GuavaData
         }
 
         /// <summary>
-        /// The check SQL is built but an empty SqlText is returned, so Process receives no check
-        /// text.
+        /// Builds the check SQL, which raises an error when the wrapped query returns any row.
         /// </summary>
         public SqlText Transform(Error er)
         {
@@ -765,7 +764,7 @@ namespace GuavaData
             result.Command.Append(") AS Temp; IF @count>0 ");
             result.Command.Append("raiserror('Failed error check',18,1)");
 
-            return new SqlText();
+            return result;
         }
 
         /// <summary>

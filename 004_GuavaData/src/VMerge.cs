@@ -168,15 +168,14 @@ namespace GuavaData
         {
             if (de.Table != left && de.Table != right)
                 return;
-            // Both lookups run before the existence check, so the column must be a key in both
-            // dictionaries here or the indexer throws before the check is reached.
-            Enumerated lDomain = inputColumnsLeft[de.Column] as Enumerated;
-            Enumerated rDomain = inputColumnsRight[de.Column] as Enumerated;
             if (!inputColumnsLeft.ContainsKey(de.Column) && !inputColumnsRight.ContainsKey(de.Column))
                 throw new Exception("Column " + de.Column + " does not exist in table " + de.Table + ", unable to drop element " + de.Element + ".");  
+            // The column may stand on one side only; the other side's domain is then null.
+            Enumerated lDomain = inputColumnsLeft.ContainsKey(de.Column) ? inputColumnsLeft[de.Column] as Enumerated : null;
+            Enumerated rDomain = inputColumnsRight.ContainsKey(de.Column) ? inputColumnsRight[de.Column] as Enumerated : null;
             // IndexOf yields -1 when absent, so a sum of -2 means the element is in neither
             // domain; it is only 0 or more when at least one list holds it.
-            int match = lDomain.Items.IndexOf(de.Element) + rDomain.Items.IndexOf(de.Element);
+            int match = (lDomain == null ? -1 : lDomain.Items.IndexOf(de.Element)) + (rDomain == null ? -1 : rDomain.Items.IndexOf(de.Element));
             if (match == -2)
 			    throw new Exception("Domain does not contain the element " + de.Element + ".");
             if (de.Table == left){
