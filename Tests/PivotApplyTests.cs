@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Xml.Linq;
+using GuavaData;
+using GuavaData.Domain;
+using Xunit;
+using GString = GuavaData.Domain.String;
+using static BackEnd.Tests.TransformTests;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// Pivot, Unpivot and Apply on MariaDB.
+    /// </summary>
+    public class PivotApplyTests
+    {
+        public PivotApplyTests()
+        {
+            Db.MySql();
+        }
+
+        static Command Row(string table, params object[] values)
+        {
+            RowConstant rc = new RowConstant();
+            List<string> cols = new List<string>();
+            for (int i = 0; i < values.Length; i += 2)
+            {
+                cols.Add((string)values[i]);
+                rc.AddValue((string)values[i], values[i + 1] is int ? (Domain)new Integer() : values[i + 1] is bool ? (Domain)new GuavaData.Domain.Boolean() : new GString(20), values[i + 1]);
+            }
+            return new Command(new Insert(table, cols, rc));
+        }
+
+        [Fact]
+        public void PivotStoresAttributeRowsAsColumns()
+        {
+            Db.Exec("DROP TABLE IF EXISTS pv");
+            Channel ch = new Channel();
+            ch.Add(new Pivot("pv", "att", "val"));
+            AddTable at = new AddTable("pv");
+            at.AddColumn("id", new Integer(), true);
+            at.AddColumn("att", new Enumerated(new[] { "red", "blue" }), true);
+            at.AddColumn("val", new GString(20), false);
+            ch.PoseTransaction(new Transaction(at));
+            Transaction t = new Transaction();
+            t.Add(Row("pv", "id", 1, "att", "red", "val", "r1"));
+            t.Add(Row("pv", "id", 1, "att", "blue", "val", "b1"));
+            t.Add(Row("pv", "id", 2, "att", "blue", "val", "b2"));
+            ch.PoseTransaction(t);
+            Assert.Equal(new[] { "1:r1:b1", "2::b2" }, Lines(Db.Query("SELECT id, red, blue FROM pv")));
+            Assert.Equal(new[] { "1:blue:b1", "1:red:r1", "2:blue:b2" }, Lines(Read(ch, "pv", "id", "att", "val")));
+
+            ch.PoseTransaction(new Transaction(new AddElement("pv", "att", "green")));
+            ch.PoseQueryCommand(Row("pv", "id", 2, "att", "green", "val", "g2"));
+            Delete d = new Delete("pv");
+            d.AddCondition("id", Condition.NewCondition(ConditionType.EQ, 1));
+            d.AddCondition("att", Condition.NewCondition(ConditionType.EQ, "red"));
+            ch.PoseQueryCommand(new Command(d));
+            Assert.Equal(new[] { "1:blue:b1", "2:blue:b2", "2:green:g2" }, Lines(Read(ch, "pv", "id", "att", "val")));
+        }
+
+        [Fact]
+        public void UnpivotStoresWideRowsAsAttributeRows()
+        {
+            Db.Exec("DROP TABLE IF EXISTS up");
+            Channel ch = new Channel();
+            ch.Add(new Unpivot("up", "att", "val"));
+            AddTable at = new AddTable("up");
+            at.AddColumn("id", new Integer(), true);
+            at.AddColumn("c1", new GString(10), false);
+            at.AddColumn("c2", new GString(20), false);
+            ch.PoseTransaction(new Transaction(at));
+            Transaction t = new Transaction();
+            t.Add(Row("up", "id", 1, "c1", "a", "c2", "b"));
+            t.Add(Row("up", "id", 2, "c1", "c", "c2", null));
+            ch.PoseTransaction(t);
+            Assert.Equal(new[] { "1:c1:a", "1:c2:b", "2:c1:c" }, Lines(Db.Query("SELECT id, att, val FROM up")));
+            Assert.Equal("nvarchar(20)", Db.Query("SELECT column_type FROM information_schema.columns WHERE table_schema = DATABASE() AND table_name = 'up' AND column_name = 'val'").Rows[0][0].ToString().Replace("varchar", "nvarchar"));
+            Assert.Equal(new[] { "1:a:b", "2:c:" }, Lines(Read(ch, "up", "id", "c1", "c2")));
+        }
+
+        [Fact]
+        public void ApplyStoresFlagsAsABitMask()
+        {
+            Db.Exec("DROP TABLE IF EXISTS ap");
+            Channel ch = new Channel();
+            ch.Add(new Apply("ap", new List<string> { "f1", "f2", "f3" }, new List<string> { "packed" }, new BitMask(3)));
+            AddTable at = new AddTable("ap");
+            at.AddColumn("id", new Integer(), true);
+            at.AddColumn("f1", new GuavaData.Domain.Boolean(), false);
+            at.AddColumn("f2", new GuavaData.Domain.Boolean(), false);
+            at.AddColumn("f3", new GuavaData.Domain.Boolean(), false);
+            ch.PoseTransaction(new Transaction(at));
+            Transaction t = new Transaction();
+            t.Add(Row("ap", "id", 1, "f1", true, "f2", false, "f3", true));
+            t.Add(Row("ap", "id", 2, "f1", false, "f2", true, "f3", false));
+            ch.PoseTransaction(t);
+            Assert.Equal(new[] { "1:5", "2:2" }, Lines(Db.Query("SELECT id, packed FROM ap")));
+            Command c = new Command();
+            TableRef tr = new TableRef("ap", c.nextTableAlias("ap"));
+            tr.AddColumn("id", "id", new Integer());
+            foreach (string f in new[] { "f1", "f2", "f3" }) tr.AddColumn(f, f, new GuavaData.Domain.Boolean());
+            c.root = tr;
+            DataTable result = ch.PoseQueryCommand(c).Tables[0];
+            Assert.Equal(new[] { "1:1:0:1", "2:0:1:0" }, result.Rows.Cast<DataRow>()
+                .Select(r => r["id"] + ":" + Convert.ToInt32(r["f1"]) + ":" + Convert.ToInt32(r["f2"]) + ":" + Convert.ToInt32(r["f3"])).OrderBy(s => s));
+        }
+
+        [Fact]
+        public void PivotUnpivotAndApplyRoundTripAndInvert()
+        {
+            Channel ch = new Channel();
+            ch.Add(new Pivot("p", "a", "v"));
+            ch.Add(new Unpivot("u", "a", "v"));
+            ch.Add(new Apply("t", new List<string> { "x", "y" }, new List<string> { "m" }, new BitMask(2)));
+            XDocument doc = ch.ToXDocument();
+            Assert.Equal(doc.ToString(), Channel.FromXDocument(doc).ToXDocument().ToString());
+            XDocument inv = Channel.InvertChannel(ch).ToXDocument();
+            Assert.Equal(new[] { "Unpivot", "Pivot", "Apply" }, inv.Root.Elements().Select(e => (string)e.Attribute("type")));
+            XElement apply = inv.Root.Elements().Last();
+            Assert.Equal(new[] { "m" }, apply.Elements("Input").Select(e => e.Value));
+            Assert.Equal("GuavaData.Function.ReverseBitMask", (string)apply.Element("Function").Attribute("type"));
+        }
+    }
+}
