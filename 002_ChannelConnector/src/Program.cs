@@ -104,6 +104,7 @@ namespace ChannelConnector
 
             try
             {
+                McServer.sch = s;
                 McServer.Init("", server, catalog, user, password, channel);
             }
             catch (Exception ex)

@@ -561,6 +561,7 @@ namespace GuavaData
         public void MoreTests()
         {
             int numTests = 1;
+            file = new StreamWriter(new FileStream("tests.csv", FileMode.OpenOrCreate));
             runAddDropColumnTest(numTests);
             file.Close();
         }

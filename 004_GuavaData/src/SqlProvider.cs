@@ -288,7 +288,8 @@ namespace GuavaData
         /// </summary>
         protected void GetCurrentSchema()
         {
-            columnsPerTable = new Dictionary<string, List<string>>();
+            // Table names compare as the database compares them, without regard to case.
+            columnsPerTable = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
             foreignKeys = new List<string>();
             triggers = new List<string>();
             var allColumns = DBConnection.getColumns();
