@@ -24,7 +24,7 @@ namespace MultiClassDBA.ChannelBuilder {
 			}
 			Form form = new Form();
 			form.Text = "Channel";
-			form.Width = 900;
+			form.Width = 1300;
 			form.Height = 500;
 			ChannelViewPanel panel = new ChannelViewPanel(nodes);
 			panel.Dock = DockStyle.Fill;
