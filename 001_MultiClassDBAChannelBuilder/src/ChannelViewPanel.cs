@@ -45,8 +45,8 @@ namespace MultiClassDBA.ChannelBuilder {
 					foreach (string inTable in node.inTables) {
 						foreach (ChannelGraphNode node2 in nodes) {
 							// A producer counts only if its output revision is not newer than what
-							// this node reads.
-							if (node2.outTables.Contains(inTable) && node2.outTableRev <= node.inTableRev) {
+							// this node reads; the node sits below its deepest producer.
+							if (node2.outTables.Contains(inTable) && node2.outTableRev <= node.inTableRev && node.depth <= node2.depth) {
 								int oldDepth = node.depth;
 								node.depth = node2.depth + 1;
 								if (oldDepth != node.depth)
