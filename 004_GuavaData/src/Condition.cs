@@ -252,17 +252,13 @@ namespace GuavaData
 
     class ConditionException : Exception
     {
-        private int expectedArgCount;
-
-        public int ExpectedArgCount
-        {
-            get { return expectedArgCount; }
-        }
-
+        /// <summary>
+        /// The message tells the argument count that was given; expectedArgCount is the one the
+        /// condition needs.
+        /// </summary>
         public ConditionException(string message, int expectedArgCount)
             : base(message)
         {
-            this.expectedArgCount = expectedArgCount;
         }
     }
 }

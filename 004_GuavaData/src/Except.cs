@@ -6,47 +6,13 @@ namespace GuavaData
     /// <summary>
     /// The rows of the first child that are not rows of the second.
     /// </summary>
-    public class Except : Operator
+    public class Except : BinaryOperator
     {
-        private Operator child1;
-        private Operator child2;
-
-        public Operator Child1 { get { return child1; } }
-        public Operator Child2 { get { return child2; } }
-
-        /// <summary>
-        /// Sets both children and exposes the first child's columns, then those of the second
-        /// that the first lacks.
-        /// </summary>
-        private void SetChildren(Operator child1, Operator child2)
-        {
-            this.child1 = child1;
-            this.child2 = child2;
-            child1.parent = this;
-            child2.parent = this;
-            exposedColumns = new List<string>(child1.exposedColumns);
-            exposedDomains = new List<Domain.Domain>(child1.exposedDomains);
-            for (int i = 0; i < child2.exposedColumns.Count; i++)
-            {
-                if (exposedColumns.Contains(child2.exposedColumns[i])) continue;
-                exposedColumns.Add(child2.exposedColumns[i]);
-                exposedDomains.Add(child2.exposedDomains[i]);
-            }
-        }
-
-        public override void NotifyChange(Operator old, Operator newOp)
-        {
-            if (child1 == old) child1 = newOp;
-            else if (child2 == old) child2 = newOp;
-            else return;
-            newOp.parent = this;
-        }
-
         public string alias;
 
         public Except(Operator child1, Operator child2)
+            : base(child1, child2)
         {
-            SetChildren(child1, child2);
             exposedColumns = new List<string>(child1.exposedColumns);
             exposedDomains = new List<Domain.Domain>(child1.exposedDomains);
         }
