@@ -184,6 +184,25 @@ namespace BackEnd.Tests
             Assert.Contains("syntax error", q.Execute(books, "bib", "for $b in"));
         }
 
+        static string Run(string exe, string args)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("mono", Path.Combine(ConnectorTests.Root, exe) + " " + args) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = ConnectorTests.Root };
+            using (Process p = Process.Start(psi))
+                return p.StandardOutput.ReadToEnd();
+        }
+
+        [Fact]
+        public void ReadmeExamplesRun()
+        {
+            string exe = Path.Combine("examples", "bin", "Debug", "net48", "Examples.exe");
+            Assert.Equal("<title>TCP/IP Illustrated</title><title>The Economics of Technology</title>",
+                Run(exe, "xquery 003_XQueryProxy/example/books.xml bib \"for $b in $bib/books/book[price > 50] return $b/title\"").Trim());
+            string sql = Run(exe, "sql 002_ChannelConnector/sample/channel.xml 002_ChannelConnector/sample/gtree.xml 002_ChannelConnector/sample/query.xml");
+            Assert.Contains("CREATE TABLE Patient (id uniqueidentifier NOT NULL", sql);
+            Assert.Contains("ALTER TABLE Patient ADD city nvarchar(50) NULL", sql);
+            Assert.Contains("FROM Patient AS Demographics_1 WHERE", sql);
+        }
+
         [Fact]
         public void ChannelBuilderDrawsNodesAtTheirDepths()
         {
