@@ -119,11 +119,7 @@ namespace GuavaData
             foreach (string s in input) xe.Add(new XElement("Input", s));
             foreach (string s in output) xe.Add(new XElement("Output", s));
             xe.Add(f.ToXElement());
-            List<XElement> xl = new List<XElement>();
-            if (!(Child is SqlProvider))
-                xl = (Child as Transform).ToXElement();
-            xl.Add(xe);
-            return xl;
+            return ChainWith(xe);
         }
 
         /// <summary>

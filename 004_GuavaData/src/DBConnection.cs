@@ -258,7 +258,7 @@ namespace GuavaData
         public static DataTable getColumns()
         {
             if (provider == MYSQL_PROVIDER || provider == POSTGRES_PROVIDER)
-                return QueryCurrentSchema("SELECT table_name AS \"TABLE_NAME\", column_name AS \"COLUMN_NAME\" FROM information_schema.columns WHERE table_schema = " + CurrentSchema + " ORDER BY table_name, ordinal_position", null);
+                return QueryCurrentSchema("SELECT table_name, column_name FROM information_schema.columns WHERE table_schema = " + CurrentSchema + " ORDER BY table_name, ordinal_position", null);
             Open();
             string[] res = new string[3];
             res[0] = catalog;
@@ -271,7 +271,7 @@ namespace GuavaData
         public static DataTable getForeignKeys()
         {
             if (provider == MYSQL_PROVIDER || provider == POSTGRES_PROVIDER)
-                return QueryCurrentSchema("SELECT constraint_name AS \"CONSTRAINT_NAME\" FROM information_schema.table_constraints WHERE table_schema = " + CurrentSchema + " AND constraint_type = @type", "FOREIGN KEY");
+                return QueryCurrentSchema("SELECT constraint_name FROM information_schema.table_constraints WHERE table_schema = " + CurrentSchema + " AND constraint_type = @type", "FOREIGN KEY");
             Open();
             string[] x = new string[4];
             x[0] = catalog;
@@ -307,7 +307,7 @@ namespace GuavaData
             Open();
             DbCommand cmd;
             if (provider == MYSQL_PROVIDER)
-                cmd = new MySqlCommand(sql.Replace("\"", "`"), conn as MySqlConnection);
+                cmd = new MySqlCommand(sql, conn as MySqlConnection);
             else
                 cmd = new NpgsqlCommand(sql, conn as NpgsqlConnection);
             if (type != null)

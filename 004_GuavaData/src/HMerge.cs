@@ -212,12 +212,7 @@ namespace GuavaData
                 new XAttribute("column", cin1));
             foreach (string s in tables)
                 xe.Add(new XElement("Table", s));
-
-            List<XElement> xl = new List<XElement>();
-            if (!(Child is SqlProvider))
-                xl = (Child as Transform).ToXElement();
-            xl.Add(xe);
-            return xl;
+            return ChainWith(xe);
         }
 
         public static HMerge FromXElement(XElement x)

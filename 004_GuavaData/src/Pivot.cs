@@ -178,11 +178,7 @@ namespace GuavaData
         {
             XElement xe = new XElement("Transform", new XAttribute("type", "Pivot"), new XAttribute("table", table),
                 new XAttribute("attCol", attCol), new XAttribute("valCol", valCol));
-            List<XElement> xl = new List<XElement>();
-            if (!(Child is SqlProvider))
-                xl = (Child as Transform).ToXElement();
-            xl.Add(xe);
-            return xl;
+            return ChainWith(xe);
         }
 
         public static Pivot FromXElement(XElement x)

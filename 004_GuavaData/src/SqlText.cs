@@ -31,7 +31,7 @@ namespace GuavaData
 
         public IEnumerable<string> projectAliases
         {
-            get { return new List<string>(aliases); }
+            get { return aliases; }
         }
 
         public string this[string alias]

@@ -63,6 +63,16 @@ namespace GuavaData
         }
 
         /// <summary>
+        /// The child chain's elements, innermost first, then this transform's own element.
+        /// </summary>
+        internal List<XElement> ChainWith(XElement me)
+        {
+            List<XElement> l = Child is SqlProvider ? new List<XElement>() : ((Transform)Child).ToXElement();
+            l.Add(me);
+            return l;
+        }
+
+        /// <summary>
         /// Parses an XML representation of a transformation.
         /// </summary>
         /// <param name="xe">The XML representation of a transformation.</param>

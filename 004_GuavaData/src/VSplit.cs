@@ -150,15 +150,22 @@ namespace GuavaData
         }
 
         /// <summary>
+        /// The key columns as one row value, the column that KeysWhere's condition follows.
+        /// </summary>
+        string KeyTuple
+        {
+            get { return "(" + String.Join(", ", inputKeys.ToArray()) + ")"; }
+        }
+
+        /// <summary>
         /// The logical rows that meet the conditions, as the key columns IN the keys of those
         /// rows: an ARB condition that both physical tables can carry.
         /// </summary>
-        Condition KeysWhere(List<string> condColumns, List<Condition> conditions, out string keyColumns)
+        Condition KeysWhere(List<string> condColumns, List<Condition> conditions)
         {
             List<string> where = new List<string>();
             for (int i = 0; i < condColumns.Count; i++)
                 where.Add((IsSplit(condColumns[i]) ? "r." : "l.") + condColumns[i] + conditions[i].ToString());
-            keyColumns = "(" + String.Join(", ", inputKeys.ToArray()) + ")";
             return Condition.NewCondition(ConditionType.ARB, " IN (SELECT " + String.Join(", ", inputKeys.Select(k => "l." + k).ToArray())
                 + " FROM " + left + " l LEFT JOIN " + right + " r ON " + String.Join(" AND ", inputKeys.Select(k => "l." + k + " = r." + k).ToArray())
                 + (where.Count == 0 ? "" : " WHERE " + String.Join(" AND ", where.ToArray())) + ")");
@@ -207,8 +214,8 @@ namespace GuavaData
         {
             if (u.Table != left) return;
             u.Child.Visit(this, c);
-            string keys;
-            Condition where = KeysWhere(u.CondColumns, u.Conditions, out keys);
+            string keys = KeyTuple;
+            Condition where = KeysWhere(u.CondColumns, u.Conditions);
             List<string> lCols = u.Columns.Where(col => !IsSplit(col)).ToList();
             List<string> rCols = u.Columns.Where(IsSplit).ToList();
             List<Command> commands = new List<Command>();
@@ -234,8 +241,8 @@ namespace GuavaData
         internal override void Expand(Delete d, Command c)
         {
             if (d.Table != left) return;
-            string keys;
-            Condition where = KeysWhere(d.Columns, d.Conditions, out keys);
+            string keys = KeyTuple;
+            Condition where = KeysWhere(d.Columns, d.Conditions);
             Delete dl = new Delete(left, new List<string> { keys }, new List<Condition> { where });
             Delete dr = new Delete(right);
             dr.AddCondition(keys, Condition.NewCondition(ConditionType.ARB, " NOT IN (SELECT " + String.Join(", ", inputKeys.ToArray()) + " FROM " + left + ")"));
@@ -270,11 +277,7 @@ namespace GuavaData
                 new XAttribute("right", right));
             foreach (string col in columns)
                 me.Add(new XElement("Column", col));
-            List<XElement> l = new List<XElement>();
-            if (!(Child is SqlProvider))
-                l = ((Transform)Child).ToXElement();
-            l.Add(me);
-            return l;
+            return ChainWith(me);
         }
 
         public static VSplit FromXElement(XElement x)
