@@ -108,6 +108,130 @@ namespace BackEnd.Tests
                 .Select(r => r["id"] + ":" + Convert.ToInt32(r["f1"]) + ":" + Convert.ToInt32(r["f2"]) + ":" + Convert.ToInt32(r["f3"])).OrderBy(s => s));
         }
 
+        static Condition Eq(object value)
+        {
+            return Condition.NewCondition(ConditionType.EQ, value);
+        }
+
+        [Fact]
+        public void PivotReadsOnlyTheRowsAFilterKeeps()
+        {
+            Db.Exec("DROP TABLE IF EXISTS reading");
+            Channel ch = new Channel();
+            ch.Add(new Pivot("reading", "kind", "value"));
+            AddTable at = new AddTable("reading");
+            at.AddColumn("sensor", new Integer(), true);
+            at.AddColumn("kind", new Enumerated(new[] { "temp", "hum", "wind" }), true);
+            at.AddColumn("value", new GString(20), false);
+            ch.PoseTransaction(new Transaction(at));
+            Transaction t = new Transaction();
+            t.Add(Row("reading", "sensor", 11, "kind", "temp", "value", "20"));
+            t.Add(Row("reading", "sensor", 11, "kind", "hum", "value", "50"));
+            t.Add(Row("reading", "sensor", 12, "kind", "wind", "value", "7"));
+            ch.PoseTransaction(t);
+            Command c = new Command();
+            TableRef tr = new TableRef("reading", c.nextTableAlias("reading"));
+            tr.AddColumn("sensor", "sensor", new Integer());
+            tr.AddColumn("kind", "kind", new GString(20));
+            tr.AddColumn("value", "value", new GString(20));
+            c.root = new Filter(tr, new[] { "sensor" }, new[] { Eq(11) });
+            Assert.Equal(new[] { "11:hum:50", "11:temp:20" }, Lines(ch.PoseQueryCommand(c).Tables[0]));
+        }
+
+        /// <summary>
+        /// profile(uid, nick, town, age) stored as attribute rows profile(uid, field, content).
+        /// </summary>
+        static Channel Profiles()
+        {
+            Db.Exec("DROP TABLE IF EXISTS profile");
+            Channel ch = new Channel();
+            ch.Add(new Unpivot("profile", "field", "content"));
+            ch.PoseTransaction(new Transaction(TransformTests.Table("profile", "uid", new Integer(), "nick", new GString(20), "town", new GString(20), "age", new Integer())));
+            Transaction t = new Transaction();
+            t.Add(Row("profile", "uid", 1, "nick", "lou", "age", 30));
+            t.Add(Row("profile", "uid", 2, "nick", "max", "town", "oslo"));
+            ch.PoseTransaction(t);
+            return ch;
+        }
+
+        [Fact]
+        public void UnpivotUpdateSetsAnEmptyColumn()
+        {
+            Channel ch = Profiles();
+            Update u = new Update("profile", new[] { "town" }, new RowConstant(new[] { "town" }, new Domain[] { new GString(20) }, new object[] { "bergen" }));
+            u.AddCondition("uid", Eq(1));
+            ch.PoseQueryCommand(new Command(u));
+            Assert.Equal(new[] { "1:lou:bergen:30", "2:max:oslo:" }, Lines(Read(ch, "profile", "uid", "nick", "town", "age")));
+        }
+
+        [Fact]
+        public void UnpivotDeletesAndUpdatesByAFoldedColumn()
+        {
+            Channel ch = Profiles();
+            Update u = new Update("profile", new[] { "nick", "age" }, new RowConstant(new[] { "nick", "age" }, new Domain[] { new GString(20), new Integer() }, new object[] { "MAX", 40 }));
+            u.AddCondition("nick", Eq("max"));
+            ch.PoseQueryCommand(new Command(u));
+            Delete d = new Delete("profile");
+            d.AddCondition("nick", Eq("lou"));
+            ch.PoseQueryCommand(new Command(d));
+            Assert.Equal(new[] { "2:MAX:oslo:40" }, Lines(Read(ch, "profile", "uid", "nick", "town", "age")));
+        }
+
+        /// <summary>
+        /// perm(pid, canread, canwrite, canexec) stored as perm(pid, mask) through BitMask(3).
+        /// </summary>
+        static Channel Perms()
+        {
+            Db.Exec("DROP TABLE IF EXISTS perm");
+            Channel ch = new Channel();
+            ch.Add(new Apply("perm", new List<string> { "canread", "canwrite", "canexec" }, new List<string> { "mask" }, new BitMask(3)));
+            ch.PoseTransaction(new Transaction(TransformTests.Table("perm", "pid", new Integer(), "canread", new GuavaData.Domain.Boolean(), "canwrite", new GuavaData.Domain.Boolean(), "canexec", new GuavaData.Domain.Boolean())));
+            Transaction t = new Transaction();
+            t.Add(Row("perm", "pid", 1, "canread", true, "canwrite", false, "canexec", true));
+            t.Add(Row("perm", "pid", 2, "canread", false, "canwrite", true, "canexec", false));
+            t.Add(Row("perm", "pid", 3, "canread", false, "canwrite", false, "canexec", false));
+            ch.PoseTransaction(t);
+            return ch;
+        }
+
+        static List<string> Flags(Channel ch, params string[] columns)
+        {
+            Command c = new Command();
+            TableRef tr = new TableRef("perm", c.nextTableAlias("perm"));
+            foreach (string col in columns) tr.AddColumn(col, col, col == "pid" ? (Domain)new Integer() : new GuavaData.Domain.Boolean());
+            c.root = tr;
+            return ch.PoseQueryCommand(c).Tables[0].Rows.Cast<DataRow>().Select(r => string.Join(":", columns.Select(col => Convert.ToInt32(r[col])))).OrderBy(s => s).ToList();
+        }
+
+        [Fact]
+        public void ApplyReadsSomeInputsInTheQueryOrder()
+        {
+            Assert.Equal(new[] { "1:1:1", "2:0:0", "3:0:0" }, Flags(Perms(), "pid", "canexec", "canread"));
+        }
+
+        [Fact]
+        public void ApplyUpdatesSomeInputs()
+        {
+            Channel ch = Perms();
+            Update u = new Update("perm", new[] { "canread" }, new RowConstant(new[] { "canread" }, new Domain[] { new GuavaData.Domain.Boolean() }, new object[] { true }));
+            u.AddCondition("pid", Eq(2));
+            ch.PoseQueryCommand(new Command(u));
+            Assert.Equal(new[] { "1:5", "2:3", "3:0" }, Lines(Db.Query("SELECT pid, mask FROM perm")));
+        }
+
+        [Fact]
+        public void ApplyDeletesAndUpdatesByAnInput()
+        {
+            Channel ch = Perms();
+            Delete d = new Delete("perm");
+            d.AddCondition("canexec", Eq(true));
+            ch.PoseQueryCommand(new Command(d));
+            Update u = new Update("perm", new[] { "canexec" }, new RowConstant(new[] { "canexec" }, new Domain[] { new GuavaData.Domain.Boolean() }, new object[] { true }));
+            u.AddCondition("canwrite", Eq(true));
+            ch.PoseQueryCommand(new Command(u));
+            Assert.Equal(new[] { "2:6", "3:0" }, Lines(Db.Query("SELECT pid, mask FROM perm")));
+        }
+
         [Fact]
         public void PivotUnpivotAndApplyRoundTripAndInvert()
         {

@@ -68,6 +68,60 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "3:r" }, Lines(ch.PoseQueryCommand(c).Tables[0]));
         }
 
+        /// <summary>
+        /// worker(wid, wname, city, phone) stored as worker(wid, wname) and workerinfo(wid, city, phone).
+        /// </summary>
+        static Channel Workers()
+        {
+            Db.Exec("DROP TABLE IF EXISTS workerinfo", "DROP TABLE IF EXISTS worker", "DROP TABLE IF EXISTS wstage");
+            Channel ch = new Channel();
+            ch.Add(new VSplit("worker", "workerinfo", new List<string> { "city", "phone" }));
+            ch.PoseTransaction(new Transaction(Table("worker", "wid", new Integer(), "wname", new GString(20), "city", new GString(20), "phone", new GString(20))));
+            Transaction t = new Transaction();
+            t.Add(Insert("worker", "wid", 1, "wname", "ann", "city", "oslo", "phone", "333"));
+            t.Add(Insert("worker", "wid", 2, "wname", "bob", "city", "oslo"));
+            t.Add(Insert("worker", "wid", 3, "wname", "cy", "city", "rome", "phone", "555"));
+            ch.PoseTransaction(t);
+            return ch;
+        }
+
+        [Fact]
+        public void VSplitFiltersOnASplitColumnUnderTheQueryAlias()
+        {
+            Channel ch = Workers();
+            Command c = new Command();
+            TableRef tr = new TableRef("worker", c.nextTableAlias("worker"));
+            foreach (string col in new[] { "wid", "wname", "phone" }) tr.AddColumn(col, col, new GString(20));
+            c.root = new Filter(tr, new[] { tr.Alias + ".phone" }, new[] { Condition.NewCondition(ConditionType.EQ, "333") });
+            Assert.Equal(new[] { "1:ann:333" }, Lines(ch.PoseQueryCommand(c).Tables[0]));
+        }
+
+        [Fact]
+        public void VSplitUpdateSetsBothTablesOnTheRowsThatMetTheCondition()
+        {
+            Channel ch = Workers();
+            Update u = new Update("worker", new[] { "wname", "city" }, Values("wname", "ANN", "city", "bergen"));
+            u.AddCondition("city", Condition.NewCondition(ConditionType.EQ, "oslo"));
+            ch.PoseQueryCommand(new Command(u));
+            Assert.Equal(new[] { "1:ANN:bergen:333", "2:ANN:bergen:", "3:cy:rome:555" }, Lines(Read(ch, "worker", "wid", "wname", "city", "phone")));
+        }
+
+        [Fact]
+        public void VSplitInsertsTheRowsOfAQueryWithOtherColumnNames()
+        {
+            Channel ch = Workers();
+            Db.Exec("CREATE TABLE wstage (sid int, sname varchar(20), sphone varchar(20))", "INSERT INTO wstage VALUES (4, 'dan', '444'), (5, 'eve', NULL)");
+            Command c = new Command();
+            TableRef tr = new TableRef("wstage", c.nextTableAlias("wstage"));
+            tr.AddColumn("sid", "wid", new Integer());
+            tr.AddColumn("sname", "wname", new GString(20));
+            tr.AddColumn("sphone", "phone", new GString(20));
+            c.root = new Insert("worker", new List<string> { "wid", "wname", "phone" }, tr);
+            ch.PoseQueryCommand(c);
+            Assert.Equal(new[] { "4:dan:444", "5:eve:" }, Lines(Read(ch, "worker", "wid", "wname", "phone")).Skip(3));
+            Assert.Equal(new[] { "1:333", "2:", "3:555", "4:444" }, Lines(Db.Query("SELECT wid, phone FROM workerinfo")));
+        }
+
         [Fact]
         public void HMergeStoresTwoTablesAsOne()
         {

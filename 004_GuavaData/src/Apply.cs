@@ -47,11 +47,36 @@ namespace GuavaData
         }
 
         /// <summary>
-        /// A constant row gets the function's results in place of its inputs.
+        /// An input as SQL on the stored columns: its output of the inverse function.
+        /// </summary>
+        private string InputSql(string col)
+        {
+            return ((SqlFunctionDefintion)f.Inverse).SqlString(input.IndexOf(col), output.ToArray());
+        }
+
+        /// <summary>
+        /// Conditions on inputs read them from the stored columns.
+        /// </summary>
+        private void ReadInputs(List<string> condColumns)
+        {
+            for (int i = 0; i < condColumns.Count; i++)
+                if (input.Contains(condColumns[i])) condColumns[i] = InputSql(condColumns[i]);
+        }
+
+        /// <summary>
+        /// A constant row gets the function's results in place of its inputs. Where it sets only
+        /// some inputs, the others keep their stored values and the results are SQL.
         /// </summary>
         private RowConstant Stored(RowConstant rc, List<string> columns, List<string> stored)
         {
-            object[] results = f.apply(input.Select(col => rc.Fields[columns.IndexOf(col)]).ToArray());
+            object[] results;
+            if (input.All(columns.Contains))
+                results = f.apply(input.Select(col => rc.Fields[columns.IndexOf(col)]).ToArray());
+            else
+            {
+                string[] sql = input.Select(col => columns.Contains(col) ? Common.Wrap(rc.Fields[columns.IndexOf(col)]) : InputSql(col)).ToArray();
+                results = output.Select((o, j) => (object)new ColumnReference(((SqlFunctionDefintion)f).SqlString(j, sql))).ToArray();
+            }
             RowConstant row = new RowConstant();
             for (int i = 0; i < columns.Count; i++)
             {
@@ -86,26 +111,34 @@ namespace GuavaData
 
         internal override void Expand(Update u, Command c)
         {
-            if (u.Table != table || !input.All(u.Columns.Contains)) return;
+            if (u.Table != table) return;
+            ReadInputs(u.CondColumns);
+            if (!input.Any(u.Columns.Contains)) return;
             List<string> stored = new List<string>();
             RowConstant row = Stored(u.Child as RowConstant, u.Columns, stored);
             c.NotifyChange(new Command[] { new Command(new Update(table, u.CondColumns, u.Conditions, stored, row)) });
         }
 
+        internal override void Expand(Delete d, Command c)
+        {
+            if (d.Table == table) ReadInputs(d.Columns);
+        }
+
+        /// <summary>
+        /// The inverse gives every input, in the function's order, under the query's names; the
+        /// query keeps the columns it reads.
+        /// </summary>
         internal override void Expand(TableRef tr, Command c)
         {
             if (tr.Table != table) return;
             TableRef tr1 = new TableRef(table, tr.Alias);
-            List<string> logical = new List<string>();
             for (int i = 0; i < tr.Columns.Count; i++)
-            {
-                if (input.Contains(tr.Columns[i])) logical.Add(tr.exposedColumns[i]);
-                else tr1.AddColumn(tr.Columns[i], tr.exposedColumns[i], tr.exposedDomains[i]);
-            }
+                if (!input.Contains(tr.Columns[i])) tr1.AddColumn(tr.Columns[i], tr.exposedColumns[i], tr.exposedDomains[i]);
+            List<string> logical = input.Select(col => tr.Columns.Contains(col) ? tr.exposedColumns[tr.Columns.IndexOf(col)] : col).ToList();
             Function inverse = f.Inverse;
             for (int j = 0; j < output.Count; j++)
                 tr1.AddColumn(output[j], output[j], inverse.inputs[j]);
-            tr.parent.NotifyChange(tr, new ApplyOp(tr1, inverse, output, logical));
+            tr.parent.NotifyChange(tr, new Project(new ApplyOp(tr1, inverse, output, logical), tr.exposedColumns));
         }
 
         public override Transform Inverse()

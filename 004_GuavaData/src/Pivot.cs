@@ -9,7 +9,7 @@ namespace GuavaData
     /// <summary>
     /// A logical table in key/attribute/value form is stored pivoted: one physical row per key,
     /// with one column per value of the attribute column's enumerated domain, holding the value.
-    /// Queries read it back through UnpivotOp.
+    /// Queries read it back through UnpivotOp, under the query's alias.
     /// </summary>
     public class Pivot : Transform
     {
@@ -166,7 +166,8 @@ namespace GuavaData
             foreach (string e in attDomain.Items)
                 tr1.AddColumn(e, FoldPrefix + e, valDomain);
             UnpivotOp uo = new UnpivotOp(tr1, keys, attCol, valCol, attDomain, valDomain, c.nextTableAlias(table));
-            tr.parent.NotifyChange(tr, uo);
+            // UnpivotOp writes a whole statement, which takes a filter only as a derived table.
+            tr.parent.NotifyChange(tr, new Union(new Operator[] { uo }, tr.Alias));
         }
 
         public override Transform Inverse()

@@ -131,21 +131,69 @@ namespace GuavaData
         }
 
         /// <summary>
-        /// Each updated column updates the value of its attribute's row.
+        /// A logical column as SQL on a row of the table named outer: a folded column is the value
+        /// of its key's attribute row.
+        /// </summary>
+        private string Value(string col, string outer, Command c)
+        {
+            if (!folded.Contains(col)) return col;
+            string y = c.nextTableAlias(table);
+            return "(SELECT " + y + "." + valCol + " FROM " + table + " AS " + y + " WHERE "
+                + string.Join(" AND ", keys.Select(k => y + "." + k + " = " + outer + "." + k).ToArray())
+                + " AND " + y + "." + attCol + " = " + Common.Wrap(col) + ")";
+        }
+
+        /// <summary>
+        /// An empty attribute row for col at each key that meets the conditions and has none; a
+        /// key's source row is its row with the least attribute.
+        /// </summary>
+        private Command Missing(string col, List<string> condColumns, List<Condition> conditions, Command c)
+        {
+            string p = c.nextTableAlias(table), x = c.nextTableAlias(table);
+            TableRef tr = new TableRef(table, p);
+            foreach (string k in keys)
+                tr.AddColumn(k, k, keyDomains[k]);
+            Operator source = tr;
+            for (int i = 0; i < condColumns.Count; i++)
+                source = new Filter(source, new[] { Value(condColumns[i], p, c) }, new[] { conditions[i] });
+            string join = string.Join(" AND ", keys.Select(k => x + "." + k + " = " + p + "." + k).ToArray()) + " AND (" + x + "." + attCol
+                + " = " + Common.Wrap(col) + " OR " + x + "." + attCol + " < " + p + "." + attCol + ")";
+            RowConstant att = new RowConstant(new string[] { attCol }, new Domain.Domain[] { AttDomain }, new object[] { col });
+            return c.CloneState(new Insert(table, keys.Concat(new[] { attCol }), new CrossJoin(new AntiSemiJoin(source, new TableRef(table, x), join, JoinType.LEFT), att)));
+        }
+
+        /// <summary>
+        /// The updated columns' attribute rows take their values in one statement, so that the
+        /// conditions read the values from before it; a column set to a value first gets the
+        /// attribute rows it lacks.
         /// </summary>
         internal override void Expand(Update u, Command c)
         {
             if (u.Table != table) return;
             RowConstant rc = u.Child as RowConstant;
             List<Command> commands = new List<Command>();
+            string cases = "";
             foreach (string col in u.Columns)
             {
-                RowConstant value = new RowConstant(new string[] { valCol }, new Domain.Domain[] { valDomain }, new object[] { rc.Fields[u.Columns.IndexOf(col)] });
-                Update u1 = new Update(table, u.CondColumns, u.Conditions, new List<string> { valCol }, value);
-                u1.AddCondition(attCol, Condition.NewCondition(ConditionType.EQ, col));
-                commands.Add(new Command(u1));
+                object v = rc.Fields[u.Columns.IndexOf(col)];
+                cases += " WHEN " + Common.Wrap(col) + " THEN " + Common.Wrap(v);
+                if (v != null) commands.Add(Missing(col, u.CondColumns, u.Conditions, c));
             }
+            RowConstant value = new RowConstant(new string[] { valCol }, new Domain.Domain[] { valDomain }, new object[] { new ColumnReference("CASE " + attCol + cases + " END") });
+            Update u1 = new Update(table, u.CondColumns.Select(col => Value(col, table, c)).ToList(), u.Conditions, new List<string> { valCol }, value);
+            u1.AddCondition(attCol, Condition.NewCondition(ConditionType.ARB, " IN (" + string.Join(", ", u.Columns.Select(Common.Wrap).ToArray()) + ")"));
+            commands.Add(new Command(u1));
             c.NotifyChange(commands.ToArray());
+        }
+
+        /// <summary>
+        /// Every attribute row of a key that meets the conditions goes.
+        /// </summary>
+        internal override void Expand(Delete d, Command c)
+        {
+            if (d.Table != table) return;
+            for (int i = 0; i < d.Columns.Count; i++)
+                d.Columns[i] = Value(d.Columns[i], table, c);
         }
 
         internal override void Expand(TableRef tr, Command c)

@@ -198,7 +198,9 @@ namespace GuavaData
             }
             else if (rCols.Any(IsSplit))
             {
-                Filter f = new Filter(i.Child.Clone());
+                // The query's columns are filtered by their exposed names, which only a derived
+                // table gives them.
+                Filter f = new Filter(new Union(new Operator[] { i.Child.Clone() }, c.nextTableAlias(left)));
                 foreach (string col in rCols.Where(IsSplit))
                     f.AddCondition(i.Child.exposedColumns[i.Columns.IndexOf(col)], Condition.NewCondition(ConditionType.ISNOTNULL));
                 commands.Add(c.CloneState(new Insert(right, rCols, new Project(f, rCols.Select(col => i.Child.exposedColumns[i.Columns.IndexOf(col)])))));
@@ -231,7 +233,12 @@ namespace GuavaData
                 commands.Add(new Command(new Update(right, new List<string> { keys }, new List<Condition> { where }, rCols, u.Child)));
             }
             if (lCols.Count > 0)
-                commands.Add(new Command(new Update(left, new List<string> { keys }, new List<Condition> { where }, lCols, u.Child)));
+            {
+                // The table whose set columns the condition reads is updated last, so that the
+                // other one still finds the rows that met it.
+                Command lu = new Command(new Update(left, new List<string> { keys }, new List<Condition> { where }, lCols, u.Child));
+                commands.Insert(rCols.Any(u.CondColumns.Contains) ? 0 : commands.Count, lu);
+            }
             c.NotifyChange(commands.ToArray());
         }
 
@@ -250,18 +257,18 @@ namespace GuavaData
         }
 
         /// <summary>
-        /// A query on the logical table reads the left table under the same alias, joined to the
-        /// right table on the keys and keeping rows without a right part.
+        /// A query on the logical table reads the left table joined to the right table on the
+        /// keys, keeping rows without a right part, as one derived table under the query's alias.
         /// </summary>
         internal override void Expand(TableRef tr, Command c)
         {
             if (tr.Table != left) return;
-            TableRef l = new TableRef(left, tr.Alias);
+            TableRef l = new TableRef(left, c.nextTableAlias(left));
             TableRef r = new TableRef(right, c.nextTableAlias(right));
             for (int i = 0; i < tr.Columns.Count; i++)
                 (IsSplit(tr.Columns[i]) ? r : l).AddColumn(tr.Columns[i], tr.exposedColumns[i], tr.exposedDomains[i]);
             Join j = new Join(l, r, String.Join(" AND ", inputKeys.Select(k => l.Alias + "." + k + " = " + r.Alias + "." + k).ToArray()), JoinType.LEFT);
-            tr.parent.NotifyChange(tr, new Project(j, tr.exposedColumns));
+            tr.parent.NotifyChange(tr, new Union(new Operator[] { new Project(j, tr.exposedColumns) }, tr.Alias));
         }
 
         public override Transform Inverse()
