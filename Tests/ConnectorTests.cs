@@ -127,12 +127,12 @@ namespace BackEnd.Tests
         public void CreateSchemaLaysTablesAndAddsNewColumns()
         {
             Db.MySql();
-            Db.Exec("DROP TABLE IF EXISTS cskid", "DROP TABLE IF EXISTS csparent");
-            Scheme parent = new Scheme("csparent", null);
+            Db.Exec("DROP TABLE IF EXISTS CsKid", "DROP TABLE IF EXISTS CsParent");
+            Scheme parent = new Scheme("CsParent", null);
             parent.newColumn("id", new Integer(), true, false);
             parent.newColumn("name", new GString(10), false, false);
-            parent.children.Add("cskid");
-            Scheme kid = new Scheme("cskid", parent);
+            parent.children.Add("CsKid");
+            Scheme kid = new Scheme("CsKid", parent);
             kid.newColumn("id", new Integer(), true, false);
             kid.newColumn("pid", new Integer(), false, true);
             Schema s = new Schema(new[] { parent, kid });

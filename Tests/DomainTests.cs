@@ -113,6 +113,9 @@ namespace BackEnd.Tests
                 grid.Columns.Add(col);
             }
             Assert.Equal(AllKinds().Length, grid.Columns.Count);
+            grid.Rows.Add();
+            Assert.Equal(typeof(int), grid.Rows[0].Cells[4].ValueType);
+            Assert.Equal(typeof(decimal), grid.Rows[0].Cells[8].ValueType);
             DataGridViewNumberBoxCell cell = (DataGridViewNumberBoxCell)new Integer().GridCellTemplate;
             Assert.Equal(typeof(int), cell.ValueType);
             Assert.Equal(new[] { "a", "b" }, ((DataGridViewComboBoxCell)new Enumerated(new[] { "a", "b" }).GridCellTemplate).Items.Cast<object>());
@@ -160,6 +163,9 @@ namespace BackEnd.Tests
             Assert.False(Condition.NewCondition(ConditionType.EQ, 3).Validate(null, d));
             Assert.True(Condition.NewCondition(ConditionType.CONTAINS, "ell").Validate("hello", new GString()));
             Assert.True(Condition.NewCondition(ConditionType.NEQ, "a").Validate("b", new GString()));
+            Assert.False(Condition.NewCondition(ConditionType.GT, 10).Validate(9L, d));
+            Assert.True(Condition.NewCondition(ConditionType.LT, 10).Validate(9.5, d));
+            Assert.False(Condition.NewCondition(ConditionType.BETWEEN, "1", "4").Validate(10, d));
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace BackEnd.Tests
             Column age = new Column("age", new Integer());
             Column name = new Column("name", new GString());
             ClassifierWrapper cw = new ClassifierWrapper(new[] { age, name }, new Column("group", new GString()),
-                "[[age]] > 60 AND [[name]] <> \"x\" ==> \"old\"\n[[age]] <= 60 ==> \"young\"", "");
+                "[[age]] > 60 AND [[name]] <> \"x\" ==> \"old\"\n==> \"young\"", "");
             DataSet ds = new DataSet();
             DataTable t = ds.Tables.Add("people");
             t.Columns.Add("age", typeof(int));
@@ -45,7 +45,7 @@ namespace BackEnd.Tests
             timer.Start();
             DataSet result = Classifier.ApplyClassifiers(new List<ClassifierWrapper> { cw }, ds);
             timer.Stop();
-            Assert.Equal(1, boxes);
+            Assert.Equal(2, boxes);
             Assert.Equal(new object[] { "old", "young", DBNull.Value }, result.Tables[0].Rows.Cast<DataRow>().Select(r => r["group"]));
         }
 
@@ -181,6 +181,7 @@ namespace BackEnd.Tests
             XQueryProxy.Query q = new XQueryProxy.Query();
             Assert.Equal("<title>Data on the Web</title>", q.Execute(books, "bib", "for $b in doc(\"bib\")/books/book[price < 50] return $b/title"));
             Assert.Equal("3", q.Execute(books, "bib", "count($bib//book)"));
+            Assert.Equal("1994 2000<title>The Economics of Technology</title>1999", q.Execute(books, "bib", "for $b in $bib//book return if ($b/price > 100) then ($b/title, string($b/@year)) else string($b/@year)"));
             Assert.Contains("syntax error", q.Execute(books, "bib", "for $b in"));
         }
 

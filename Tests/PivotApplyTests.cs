@@ -177,6 +177,23 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "2:MAX:oslo:40" }, Lines(Read(ch, "profile", "uid", "nick", "town", "age")));
         }
 
+        [Fact]
+        public void AccessReadsTheUnpivotedRowsUnderSquareAliases()
+        {
+            Channel ch = new Channel();
+            ch.Add(new Unpivot("acc", "att", "val"));
+            ch.PoseTransactionWithEmptyProvider(new Transaction(TransformTests.Table("acc", "id", new Integer(), "c1", new GString(10))));
+            SqlProvider.Provider = SqlProvider.ACCESS_PROVIDER;
+            try
+            {
+                Assert.Contains(".att AS [att]", ch.GetSQL(new Transaction(new TableRef("acc", "acc_1"))));
+            }
+            finally
+            {
+                SqlProvider.Provider = SqlProvider.MYSQL_PROVIDER;
+            }
+        }
+
         /// <summary>
         /// perm(pid, canread, canwrite, canexec) stored as perm(pid, mask) through BitMask(3).
         /// </summary>

@@ -126,6 +126,15 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void BackslashesAreCharactersOfAValue()
+        {
+            RowConstant rc = new RowConstant(new[] { "id", "name" }, new Domain[] { new Integer(), new GString(20) }, new object[] { 4, @"C:\dir\" });
+            new Channel().PoseQueryCommand(new Command(new Insert("qperson", new[] { "id", "name" }, rc)));
+            Assert.Equal(new[] { @"C:\dir\" }, Ask(x => new Filter(Person(x), new[] { "id" }, new[] { Condition.NewCondition(ConditionType.EQ, 4) })));
+            Assert.Empty(Ask(x => new Filter(Person(x), new[] { "name" }, new[] { Condition.NewCondition(ConditionType.EQ, @"x\' OR 1=1 -- ") })));
+        }
+
+        [Fact]
         public void PlainQueryOnPostgres()
         {
             Db.Postgres();

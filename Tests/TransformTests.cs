@@ -125,6 +125,14 @@ namespace BackEnd.Tests
             Assert.IsType<System.DateTime>(row["deleted"]);
             Assert.Equal(2, ch.SpikeForSemanticChanges("aud").Count);
             Assert.Empty(ch.SpikeForSemanticChanges("other"));
+
+            Db.Exec("DROP TABLE IF EXISTS audshop", "CREATE TABLE audshop (id int, name varchar(20))");
+            ch.PoseQueryCommand(Insert("audshop", "id", 1, "name", "x"));
+            ch.PoseQueryCommand(Insert("audshop", "id", 2, "name", "y"));
+            d = new Delete("audshop");
+            d.AddCondition("id", Condition.NewCondition(ConditionType.EQ, 1));
+            ch.PoseQueryCommand(new Command(d));
+            Assert.Equal(new[] { "2:y" }, Lines(Db.Query("SELECT id, name FROM audshop")));
         }
 
         [Fact]

@@ -174,8 +174,8 @@ namespace GuavaData
           */
         internal override void Expand(Delete d, Command c)
         {
-            // This applies to every Delete, whether or not its table is in Tables. The row is
-            // kept, and its delete column is set to the transaction time.
+            if (!tables.Contains(d.Table)) return;
+            // The row is kept, and its delete column is set to the transaction time.
             RowConstant ra = new RowConstant(new string[] { deleteColumn }, new Domain.Domain[] { new Domain.DateTime() }, new object[] { now });
             Update u = new Update(d.Table, new string[] { deleteColumn }, ra);
             // Columns and Conditions are paired by index, so Conditions needs at least as many
@@ -186,6 +186,7 @@ namespace GuavaData
 
         internal override void Expand(Insert i, Command c)
         {
+            if (!tables.Contains(i.Table)) return;
             // Expand on the subcommand first, so DDLescape takes effect on the insert.
             i.Child.Visit(this, c);
             RowConstant ra = new RowConstant(new string[] { addColumn }, new Domain.Domain[] { new Domain.DateTime() }, new object[] { now });

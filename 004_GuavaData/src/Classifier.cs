@@ -122,7 +122,7 @@ namespace GuavaData
             foreach (CompilerError e in compile.Errors)
                 MessageBox.Show(e.ErrorText);
 
-            if (compile.Errors.Count == 0 && compile.CompiledAssembly != null)
+            if (!compile.Errors.HasErrors && compile.CompiledAssembly != null)
             {
                 Type newClassType =
                     compile.CompiledAssembly.GetType("newClass");

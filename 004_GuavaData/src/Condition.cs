@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace GuavaData
 {
@@ -92,7 +93,8 @@ namespace GuavaData
         }
 
         /// <summary>
-        /// Null holds no comparison; values of other types are compared as their text.
+        /// Null holds no comparison; values of other types are compared as numbers where both read
+        /// as one, else as their text.
         /// </summary>
         override public bool Validate(object obj, Domain.Domain d)
         {
@@ -113,6 +115,10 @@ namespace GuavaData
         {
             if (a is IComparable && a.GetType() == b.GetType())
                 return (a as IComparable).CompareTo(b);
+            double x, y;
+            if (double.TryParse(Convert.ToString(a, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                && double.TryParse(Convert.ToString(b, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                return x.CompareTo(y);
             return string.CompareOrdinal(a.ToString(), b.ToString());
         }
 
@@ -250,7 +256,7 @@ namespace GuavaData
         }
     }
 
-    class ConditionException : Exception
+    public class ConditionException : Exception
     {
         /// <summary>
         /// The message tells the argument count that was given; expectedArgCount is the one the

@@ -353,7 +353,8 @@ namespace GuavaData
             }
             foreach (Scheme t in sc.tables)
             {
-                if (tablenames.Contains(t.TableName))
+                // Table names compare as the database compares them, without regard to case.
+                if (tablenames.Exists(n => string.Equals(n, t.TableName, StringComparison.OrdinalIgnoreCase)))
                 {
                     x[2] = t.TableName;
                     DataTable dtCol = conn.GetSchema("Columns", x);

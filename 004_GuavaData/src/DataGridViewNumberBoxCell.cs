@@ -20,6 +20,16 @@ namespace GuavaData
             this.dom = GNumericDomains.Integer1Byte;
         }
 
+        /// <summary>
+        /// A grid copies the column's template into its rows through Clone.
+        /// </summary>
+        public override object Clone()
+        {
+            DataGridViewNumberBoxCell cell = (DataGridViewNumberBoxCell)base.Clone();
+            cell.dom = dom;
+            return cell;
+        }
+
         public override Type ValueType
         {
             get

@@ -4,20 +4,17 @@ using System.Collections.Generic;
 namespace GuavaData
 {
     /// <summary>
-    /// The logical tables of an application, and the transaction that creates them. Building a
-    /// schema starts its schema log.
+    /// The logical tables of an application, and the transaction that creates them.
     /// </summary>
     public class Schema
     {
         public List<Scheme> tables;
-        internal SchemaController controller;
 
         public Schema(IEnumerable<Scheme> tables)
         {
             this.tables = new List<Scheme>(tables);
             foreach (Scheme s in this.tables)
                 s.container = this;
-            controller = new SchemaController(null, null, this, null, false);
         }
 
         /// <summary>

@@ -13,6 +13,7 @@ namespace GuavaData
         private List<string> aliases = new List<string>();
         private Dictionary<string, string> expressions = new Dictionary<string, string>();
         private bool isDistinct;
+        private bool squareAliases;
 
         public StringBuilder Command { get; set; }
         public StringBuilder From { get; set; }
@@ -61,12 +62,15 @@ namespace GuavaData
         }
 
         public bool IsDistinct { set { isDistinct = value; } }
-        public bool useSquareParaAlias { set { } }
+        /// <summary>
+        /// Projection aliases are written in square brackets, as Access reads them.
+        /// </summary>
+        public bool useSquareParaAlias { set { squareAliases = value; } }
 
         private string Expression(string alias)
         {
             string e = expressions[alias];
-            return (e == "" || e == alias) ? alias : e + " AS " + alias;
+            return (e == "" || e == alias) ? alias : e + " AS " + (squareAliases ? "[" + alias + "]" : alias);
         }
 
         /// <summary>

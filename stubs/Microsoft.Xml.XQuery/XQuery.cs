@@ -38,14 +38,20 @@ namespace Microsoft.Xml.XQuery
         }
 
         /// <summary>
-        /// Each result node as XML and each value as text, one after the other.
+        /// Each result node as XML and each value as text, one after the other; adjacent values
+        /// are separated by one space.
         /// </summary>
         public string ToXml()
         {
             StringBuilder sb = new StringBuilder();
             IEnumerable items = result is IEnumerable && !(result is string) ? (IEnumerable)result : new object[] { result };
+            bool value = false;
             foreach (object o in items)
-                sb.Append(o is XPathNavigator ? ((XPathNavigator)o).OuterXml : Convert.ToString(o));
+            {
+                if (value && !(o is XPathNavigator)) sb.Append(' ');
+                value = !(o is XPathNavigator);
+                sb.Append(value ? Convert.ToString(o) : ((XPathNavigator)o).OuterXml);
+            }
             return sb.ToString();
         }
     }
