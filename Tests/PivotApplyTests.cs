@@ -119,11 +119,7 @@ namespace BackEnd.Tests
             Db.Exec("DROP TABLE IF EXISTS reading");
             Channel ch = new Channel();
             ch.Add(new Pivot("reading", "kind", "value"));
-            AddTable at = new AddTable("reading");
-            at.AddColumn("sensor", new Integer(), true);
-            at.AddColumn("kind", new Enumerated(new[] { "temp", "hum", "wind" }), true);
-            at.AddColumn("value", new GString(20), false);
-            ch.PoseTransaction(new Transaction(at));
+            ch.PoseTransaction(new Transaction(TransformTests.Table("reading", "sensor", new Integer(), "kind", new Enumerated(new[] { "temp", "hum", "wind" }), "value", new GString(20))));
             Transaction t = new Transaction();
             t.Add(Row("reading", "sensor", 11, "kind", "temp", "value", "20"));
             t.Add(Row("reading", "sensor", 11, "kind", "hum", "value", "50"));
