@@ -173,6 +173,49 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "2:MAX:oslo:40" }, Lines(Read(ch, "profile", "uid", "nick", "town", "age")));
         }
 
+        /// <summary>
+        /// On PostgreSQL the physical table is laid by hand and the logical one passed through the
+        /// channel alone; the server functions come from 004_GuavaData/postgres.sql.
+        /// </summary>
+        static Channel OnPostgres(Transform tf, AddTable logical, params string[] sql)
+        {
+            Db.Postgres();
+            Db.Exec("DROP TABLE IF EXISTS " + logical.Table);
+            Db.Exec(sql);
+            Channel ch = new Channel();
+            ch.Add(tf);
+            ch.PoseTransactionWithEmptyProvider(new Transaction(logical));
+            return ch;
+        }
+
+        [Fact]
+        public void PivotReadsFilteredByKeyOnPostgres()
+        {
+            Channel ch = OnPostgres(new Pivot("reading", "metric", "amount"),
+                TransformTests.Table("reading", "sensor", new Integer(), "metric", new Enumerated(new[] { "temp", "hum", "wind" }), "amount", new GString(20)),
+                "CREATE TABLE reading (sensor int PRIMARY KEY, temp varchar(20), hum varchar(20), wind varchar(20))",
+                "INSERT INTO reading VALUES (11, '21.5', NULL, '3'), (12, NULL, '80', NULL)");
+            Command c = new Command();
+            TableRef tr = new TableRef("reading", c.nextTableAlias("reading"));
+            tr.AddColumn("sensor", "sensor", new Integer());
+            tr.AddColumn("metric", "metric", new GString(20));
+            tr.AddColumn("amount", "amount", new GString(20));
+            c.root = new Filter(tr, new[] { tr.Alias + ".sensor" }, new[] { Eq(11) });
+            Assert.Equal(new[] { "11:temp:21.5", "11:wind:3" }, Lines(ch.PoseQueryCommand(c).Tables[0]));
+        }
+
+        [Fact]
+        public void UnpivotReadsEachValueIntoItsColumnOnPostgres()
+        {
+            Channel ch = OnPostgres(new Unpivot("profile", "field", "content"),
+                TransformTests.Table("profile", "uid", new Integer(), "nick", new GString(20), "town", new GString(20), "age", new Integer()),
+                "CREATE TABLE profile (uid int, field varchar(20), content varchar(20))",
+                "INSERT INTO profile VALUES (100, 'nick', 'kit'), (100, 'town', 'riga'), (100, 'age', '31'), (101, 'nick', 'lou'), (101, 'age', '45'), (102, 'town', 'oslo')");
+            Assert.Equal(new[] { "100:kit:riga:31", "101:lou::45", "102::oslo:" }, Lines(Read(ch, "profile", "uid", "nick", "town", "age")));
+            Db.Exec("DELETE FROM profile WHERE field = 'age'");
+            Assert.Equal(new[] { "100:kit:riga:", "101:lou::", "102::oslo:" }, Lines(Read(ch, "profile", "uid", "nick", "town", "age")));
+        }
+
         [Fact]
         public void AccessReadsTheUnpivotedRowsUnderSquareAliases()
         {

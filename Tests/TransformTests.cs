@@ -107,6 +107,26 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void HSplitFiltersUnderTheQueryAlias()
+        {
+            Db.Exec("DROP TABLE IF EXISTS sweet", "DROP TABLE IF EXISTS sour");
+            Channel ch = new Channel();
+            ch.Add(new HSplit("fruit", "kind"));
+            ch.PoseTransaction(new Transaction(Table("fruit", "id", new Integer(), "name", new GString(20), "kind", new Enumerated(new[] { "sweet", "sour" }), "qty", new Integer())));
+            Transaction t = new Transaction();
+            t.Add(Insert("fruit", "id", 1, "name", "fig", "kind", "sweet", "qty", 5));
+            t.Add(Insert("fruit", "id", 2, "name", "lime", "kind", "sour", "qty", 3));
+            t.Add(Insert("fruit", "id", 3, "name", "lemon", "kind", "sour", "qty", 9));
+            ch.PoseTransaction(t);
+            Command c = new Command();
+            TableRef tr = new TableRef("fruit", c.nextTableAlias("fruit"));
+            foreach (string col in new[] { "id", "name", "qty", "kind" }) tr.AddColumn(col, col, col == "qty" || col == "id" ? (Domain)new Integer() : new GString(20));
+            c.root = new Filter(new Filter(tr, new[] { tr.Alias + ".kind" }, new[] { Condition.NewCondition(ConditionType.EQ, "sour") }),
+                new[] { tr.Alias + ".qty" }, new[] { Condition.NewCondition(ConditionType.GT, 4) });
+            Assert.Equal(new[] { "3:lemon:9:sour" }, Lines(ch.PoseQueryCommand(c).Tables[0]));
+        }
+
+        [Fact]
         public void AuditStampsAddedAndDeleted()
         {
             Db.Exec("DROP TABLE IF EXISTS aud");

@@ -557,7 +557,8 @@ namespace GuavaData
                 union.Add(cj);
             }
 
-            Union u = new Union(union);
+            // The union takes the query's alias, so filters on tr.Alias read it.
+            Union u = new Union(union, tr.Alias);
             // The parent operator swaps this reference for the union, so tr must have a parent.
             tr.parent.NotifyChange(tr, u);
         }

@@ -1077,8 +1077,9 @@ namespace GuavaData
                 result.From.Append(po.AttCol + ", ").Append(po.ValCol).Append("\r\n");
                 result.From.Append(" FROM (").Append(st2.ToString().Replace("'", "''")).Append(") ").Append(po.NewAlias).Append("\r\n");
                 result.From.Append("ORDER BY 1',\r\n");
-                result.From.Append("'SELECT DISTINCT ").Append(po.AttCol).Append("\r\n");
-                result.From.Append(" FROM (").Append(st2.ToString().Replace("'", "''")).Append(") ").Append(po.NewAlias).Append("')").Append("\r\n");
+                // crosstab fills the declared columns in the order of its categories, which are
+                // the fold values in that order whether or not any row holds them.
+                result.From.Append("'VALUES ").Append(string.Join(", ", po.FoldValues.Keys.Select(f => "(''" + f + "'')"))).Append("')").Append("\r\n");
                 result.From.Append(" AS ").Append(po.NewAlias).Append("(");
                 int count = 0;
                 foreach (var kvp in po.KeyMap)
@@ -1344,7 +1345,7 @@ namespace GuavaData
                 }
                 result.Command.Append("}'::text[])").Append("\r\n");
                 result.Command.Append("AS ").Append(uo.NewAlias).Append("(");
-                result.Command.Append(key).Append(" text, ").Append(uo.AttCol).Append(" text, ");
+                result.Command.Append(key).Append(" integer, ").Append(uo.AttCol).Append(" text, ");
                 result.Command.Append(uo.ValCol).Append(" text)").Append("\r\n");
                 result.Command.Append("ORDER BY ").Append(key);
             }
