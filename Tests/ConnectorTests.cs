@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Linq;
@@ -29,10 +30,11 @@ namespace BackEnd.Tests
         }
 
         /// <summary>
-        /// Starts the connector as its README does, sends lines, and returns what it answers and
-        /// whether the process ended.
+        /// Starts the connector as its README does, with or without the sample's channel and GTree,
+        /// sends each list of lines as one client from the given address, and returns what each
+        /// is answered and whether the process ended.
         /// </summary>
-        static List<string> Ask(string provider, string user, string password, IEnumerable<string> lines, out bool ended)
+        static List<List<string>> Ask(string provider, string user, string password, bool sample, out bool ended, params (string host, IEnumerable<string> lines)[] sessions)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -40,35 +42,49 @@ namespace BackEnd.Tests
             probe.Stop();
             ProcessStartInfo psi = new ProcessStartInfo("mono", string.Join(" ", new[] {
                 Path.Combine(Root, "002_ChannelConnector", "bin", "Debug", "net48", "ChannelConnector.exe"),
-                "-p", port.ToString(), "-s", Db.Host, "-u", user, "-P", password, "-d", Db.Database, "-sp", provider,
-                "-c", Path.Combine(Sample, "channel.xml"), "-g", Path.Combine(Sample, "gtree.xml") }))
+                "-p", port.ToString(), "-s", Db.Host, "-u", user, "-P", password, "-d", Db.Database, "-sp", provider }
+                .Concat(sample ? new[] { "-c", Path.Combine(Sample, "channel.xml"), "-g", Path.Combine(Sample, "gtree.xml") } : new string[0])))
             { UseShellExecute = false, RedirectStandardOutput = true };
             using (Process p = Process.Start(psi))
             {
-                TcpClient client = null;
-                for (int i = 0; i < 100 && client == null; i++)
+                List<List<string>> answers = new List<List<string>>();
+                foreach (var session in sessions)
                 {
-                    try { client = new TcpClient("127.0.0.1", port); }
-                    catch (SocketException) { Thread.Sleep(200); }
+                    TcpClient client = null;
+                    for (int i = 0; i < 100 && client == null; i++)
+                    {
+                        try { client = new TcpClient(session.host, port); }
+                        catch (SocketException) { Thread.Sleep(200); }
+                    }
+                    StreamWriter w = new StreamWriter(client.GetStream());
+                    foreach (string l in session.lines) w.WriteLine(l);
+                    w.Flush();
+                    client.Client.Shutdown(SocketShutdown.Send);
+                    List<string> answer = new List<string>();
+                    StreamReader r = new StreamReader(client.GetStream());
+                    for (string l = r.ReadLine(); l != null; l = r.ReadLine()) answer.Add(l);
+                    answers.Add(answer);
                 }
-                StreamWriter w = new StreamWriter(client.GetStream());
-                foreach (string l in lines) w.WriteLine(l);
-                w.Flush();
-                List<string> answer = new List<string>();
-                StreamReader r = new StreamReader(client.GetStream());
-                for (string l = r.ReadLine(); l != null; l = r.ReadLine()) answer.Add(l);
-                ended = p.WaitForExit(20000);
+                ended = p.WaitForExit(sessions.Last().lines.Contains("QUIT") ? 20000 : 0);
                 if (!ended) p.Kill();
-                return answer;
+                return answers;
             }
+        }
+
+        static IEnumerable<string> Lines(string file)
+        {
+            return File.ReadAllLines(Path.Combine(Sample, file)).Concat(new[] { "_END_" });
         }
 
         static List<string> Query(string file, string provider = "MySQL", string user = "root", string password = "root")
         {
             bool ended;
-            List<string> lines = File.ReadAllLines(Path.Combine(Sample, file)).ToList();
-            lines.Add("_END_");
-            return Ask(provider, user, password, lines, out ended);
+            return Ask(provider, user, password, true, out ended, ("127.0.0.1", Lines(file)))[0];
+        }
+
+        static List<string> Sorted(List<string> answer)
+        {
+            return answer.Take(2).Concat(answer.Skip(2).OrderBy(s => s)).ToList();
         }
 
         [Fact]
@@ -76,18 +92,27 @@ namespace BackEnd.Tests
         {
             Db.MySql();
             LoadSample();
-            List<string> merged = Query("query.xml");
-            Assert.Equal("2", merged[0]);
-            Assert.Equal("id,city,age", merged[1]);
-            Assert.Equal(new[] { "11111111-1111-1111-1111-111111111111,Oslo,40", "33333333-3333-3333-3333-333333333333,Rome,71" }, merged.Skip(2).OrderBy(s => s));
-            Assert.Equal(new[] { "2", "firstname,lastname", "Bob,Ray", "Cy,Fox" }, Query("filter.xml").Take(2).Concat(Query("filter.xml").Skip(2).OrderBy(s => s)));
-            List<string> project = Query("project.xml");
-            Assert.Equal(new[] { "2", "reason", "checkup", "fever" }, project.Take(2).Concat(project.Skip(2).OrderBy(s => s)));
-            List<string> missing = Ask("MySQL", "root", "root", new[] { "<?xml version=\"1.0\"?>", "<operator type=\"tableRef\" table=\"Nowhere\" alias=\"Nowhere_1\"><column name=\"id\"/></operator>", "_END_" }, out _);
-            Assert.StartsWith("DB error: ", missing.Single());
+            Db.Exec("UPDATE Patient SET lastname = 'Ray, \"Jr\"' WHERE firstname = 'Bob'");
+            string local = "127.0.0.1";
+            string remote = NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(u => u.Address)
+                .First(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a)).ToString();
             bool ended;
-            Assert.Empty(Ask("MySQL", "root", "root", new[] { "QUIT" }, out ended));
+            List<List<string>> answers = Ask("MySQL", "root", "root", true, out ended,
+                (local, Lines("query.xml")), (local, Lines("filter.xml")), (local, Lines("project.xml")),
+                (local, new[] { "<?xml version=\"1.0\"?>", "<operator type=\"tableRef\" table=\"Nowhere\" alias=\"Nowhere_1\"><column name=\"id\"/></operator>", "_END_" }),
+                (local, new[] { "<?xml version=\"1.0\"?>" }), (remote, new[] { "QUIT" }), (local, Lines("project.xml")), (local, new[] { "QUIT" }));
+            Assert.Equal("2", answers[0][0]);
+            Assert.Equal("id,city,age", answers[0][1]);
+            Assert.Equal(new[] { "11111111-1111-1111-1111-111111111111,Oslo,40", "33333333-3333-3333-3333-333333333333,Rome,71" }, answers[0].Skip(2).OrderBy(s => s));
+            Assert.Equal(new[] { "2", "firstname,lastname", "Bob,\"Ray, \"\"Jr\"\"\"", "Cy,Fox" }, Sorted(answers[1]));
+            Assert.Equal(new[] { "2", "reason", "checkup", "fever" }, Sorted(answers[2]));
+            Assert.StartsWith("DB error: ", answers[3].Single());
+            Assert.StartsWith("DB error: ", answers[4].Single());
+            Assert.Empty(answers[5]);
+            Assert.Equal(Sorted(answers[2]), Sorted(answers[6]));
+            Assert.Empty(answers[7]);
             Assert.True(ended);
+            Assert.Equal(Sorted(answers[1]), Sorted(Ask("MySQL", "root", "root", false, out ended, (local, Lines("filter.xml")))[0]));
         }
 
         [Fact]

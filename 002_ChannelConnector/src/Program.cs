@@ -89,8 +89,8 @@ namespace ChannelConnector
             DBConnection.Provider = provider;
             SqlProvider.Provider = provider;
 
-            Transaction t = s.Transaction;
-            channel.PoseTransactionWithEmptyProvider(t);
+            if (s != null && channel != null)
+                channel.PoseTransactionWithEmptyProvider(s.Transaction);
 
             try
             {
@@ -197,7 +197,7 @@ namespace ChannelConnector
                 if (message == null)
                 {
                 }
-                else if (message.Equals("QUIT"))
+                else if (message.Equals("QUIT") && IPAddress.IsLoopback(IPAddress.Parse(clientip)))
                 {
                     Console.WriteLine("quit recieved");
                     Environment.Exit(0);
@@ -205,7 +205,7 @@ namespace ChannelConnector
                 else if (message.StartsWith("<?xml")) //query
                 {
                     String nextMessage = "";
-                    while (!nextMessage.Equals("_END_"))
+                    while (nextMessage != null && !nextMessage.Equals("_END_"))
                     {
                         message += nextMessage;
                         nextMessage = reader.ReadLine();
@@ -236,8 +236,10 @@ namespace ChannelConnector
                                 {
                                     dataRow += ",NULL";
                                 }
-                                else
+                                else if (item.ToString().IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
                                     dataRow += "," + item.ToString();
+                                else
+                                    dataRow += ",\"" + item.ToString().Replace("\"", "\"\"") + "\"";
                             }
 
                             writer.WriteLine(dataRow.Substring(1));
@@ -248,7 +250,6 @@ namespace ChannelConnector
                 }
 
                 clientStream.Close();
-                Environment.Exit(0);
             }
             catch (Exception e)
             {
@@ -258,7 +259,6 @@ namespace ChannelConnector
                 tcpClient.Close();
                 Console.WriteLine("DB error: " + e.Message);
                 Console.WriteLine(e.StackTrace);
-                Environment.Exit(0);
             }
             tcpClient.Close();
         }
