@@ -6,11 +6,14 @@ using System.ComponentModel.Design;
 using System.ComponentModel.Design.Serialization;
 using System.Data;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using GuavaData;
 using GuavaData.Domain;
+using MultiClassDBA.ChannelBuilder;
 using Xunit;
 using GString = GuavaData.Domain.String;
 
@@ -216,6 +219,18 @@ namespace BackEnd.Tests
                 p.Kill();
                 Assert.Equal(new[] { "load: 0", "clean: 1", "report: 2" }, lines);
             }
+            // Two nodes at one depth: the second's outputs go below all of the first's.
+            ChannelGraphNode a = new ChannelGraphNode("a"), b = new ChannelGraphNode("b");
+            a.inTables.Add("x");
+            a.outTables.AddRange(new[] { "p", "q", "r" });
+            b.inTables.Add("y");
+            b.outTables.Add("s");
+            Panel panel = (Panel)Activator.CreateInstance(typeof(ChannelGraphNode).Assembly.GetType("MultiClassDBA.ChannelBuilder.ChannelViewPanel"), new List<ChannelGraphNode> { a, b });
+            using (Bitmap bmp = new Bitmap(100, 100))
+            using (Graphics g = Graphics.FromImage(bmp))
+                panel.GetType().GetMethod("channel_paint", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, new PaintEventArgs(g, Rectangle.Empty) });
+            string[,] grid = (string[,])panel.GetType().GetField("dispGrid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+            Assert.Equal(new[] { "p", "q", "r", "s" }, Enumerable.Range(0, 4).Select(row => grid[2, row]));
         }
     }
 }

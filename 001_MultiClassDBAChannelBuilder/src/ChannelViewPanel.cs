@@ -109,7 +109,7 @@ namespace MultiClassDBA.ChannelBuilder {
 								connections[fromPos] = new int[]{i*3+1, (nodeStartRow + nodeExitInRow)/2};
 						}
 						
-						columnCount[i*3+2] = nodeStartRow;
+						columnCount[i*3+2] = Math.Max(columnCount[i*3+2], nodeStartRow);
 						foreach (String outTable in node.outTables) {
 							bool oNotIned = true;
 							
@@ -137,31 +137,34 @@ namespace MultiClassDBA.ChannelBuilder {
 					fromYOffset = 10;
 				if ((connection.Value[0] % 3) == 1)
 					toYOffset = 10;
-				g.DrawLine(new Pen(new SolidBrush(Color.Gray)), 
+				g.DrawLine(Pens.Gray, 
 				           new Point(120+connection.Key[0] * 140, 17+connection.Key[1]*25+fromYOffset),
 				           new Point(10+connection.Value[0] * 140, 17+connection.Value[1]*25+toYOffset));
 			}
 			
 			Font f = new Font("Verdana", 10);
+			Brush back = new SolidBrush(Color.FromArgb(157, 255, 255, 255));
 			// Only the first 15 columns and 15 rows of the grid are drawn.
 			for (int i = 0; i < 15; i ++) {
 				for (int j = 0; j < 15; j++) {
-					Brush b = new SolidBrush(Color.Black);
+					Brush b = Brushes.Black;
 					int yOffset = 0;
 					if (i % 3 == 1) {
 						yOffset = 10;
-						b = new SolidBrush(Color.DarkBlue);
+						b = Brushes.DarkBlue;
 					}
 					String toDisp = dispGrid[i,j];
 					// Labels are cut to 14 characters to fit the 110-pixel box.
 					if (toDisp != null && toDisp.Length > 14)
 						toDisp = toDisp.Substring(0, 14);
 					if (toDisp != null)
-						g.FillRectangle(new SolidBrush(Color.FromArgb(157, 255, 255, 255)), new Rectangle(10+i*140, 10+j*25+yOffset, 110, 18));
+						g.FillRectangle(back, new Rectangle(10+i*140, 10+j*25+yOffset, 110, 18));
 					g.DrawString(toDisp, f, b, 10+i*140, 10+j*25+yOffset);
 					
 				}
 			}
+			f.Dispose();
+			back.Dispose();
 		}
 	}
 }
