@@ -98,6 +98,24 @@ namespace BackEnd.Tests
 
             ch.PoseTransaction(new Transaction(new DropTable("qschema")));
             Assert.Empty(Columns("qschema"));
+
+            // A foreign key handled in one transaction is not handled again in the next.
+            Db.Exec("DROP TABLE IF EXISTS qkid", "DROP TABLE IF EXISTS qpar");
+            AddTable par = new AddTable("qpar");
+            par.AddColumn("id", new Integer(), true);
+            par.AddColumn("k", new Integer(), true);
+            AddTable kid = new AddTable("qkid");
+            kid.AddColumn("pid", new Integer(), false);
+            kid.AddColumn("pk", new Integer(), false);
+            ForeignKey byK = new ForeignKey("qkid", "qpar"), byId = new ForeignKey("qkid", "qpar");
+            byK.AddColumn("pk", "k");
+            byId.AddColumn("pid", "id");
+            t = new Transaction(par);
+            t.Add(new Command(kid));
+            t.Add(new Command(byK));
+            ch.PoseTransaction(t);
+            ch.PoseTransaction(new Transaction(byId));
+            Assert.Equal(new[] { "pid", "pk" }, Columns("qkid"));
         }
 
         [Fact]
@@ -125,6 +143,8 @@ namespace BackEnd.Tests
             t.Add(new Command(whole));
             ForeignKey part = new ForeignKey("c", "p");
             part.AddColumn("pk", "k");
+            part.ParentConditionColumns.AddRange(new[] { "id", "k" });
+            part.ParentConditions.AddRange(new[] { Condition.NewCondition(ConditionType.EQ, 1), Condition.NewCondition(ConditionType.EQ, 2) });
             t.Add(new Command(part));
             string[] sql = new Channel().GetSQL(t).Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal("CREATE TABLE p (id int NOT NULL, k int NOT NULL, CONSTRAINT pk_p PRIMARY KEY CLUSTERED (id, k))", sql[0]);
@@ -138,6 +158,7 @@ namespace BackEnd.Tests
             Assert.Equal("DROP TABLE d", sql[8]);
             Assert.Equal("ALTER TABLE c ADD CONSTRAINT c@pid$pk FOREIGN KEY (pid, pk) REFERENCES p (id, k) ON DELETE CASCADE ON UPDATE CASCADE", sql[9]);
             Assert.StartsWith("CREATE Trigger c@pk ON c INSTEAD OF INSERT", sql[10]);
+            Assert.Contains("FROM p WHERE id = 1 AND k = 2", sql[10]);
         }
     }
 }

@@ -216,6 +216,7 @@ namespace BackEnd.Tests
             SchemaController seeded = new SchemaController(null, log + ".new", s, null);
             XDocument doc = XDocument.Load(log + ".new");
             Assert.Equal(new[] { "table", "table", "fk", "table", "fk", "version" }, doc.Root.Elements().Select(e => e.Name.LocalName));
+            seeded.TransactionToXml(new Transaction(new DropElement("Visit", "reason", "flu")));
             seeded.TransactionToXml(new Transaction(new AddColumn("Visit", "cost", new Integer())));
             doc = XDocument.Load(log + ".new");
             Assert.Equal("cost", (string)doc.Root.Elements().Last().Attribute("name"));
@@ -230,6 +231,7 @@ namespace BackEnd.Tests
             Assert.IsType<VMerge>(DBConnection.ChannelFromDB().root);
             Transaction pending = controller.CreateSchemaUpdateTransaction();
             Assert.Equal("cost", ((AddColumn)pending.Contents.Last().root).Column);
+            Assert.Equal("flu", ((DropElement)pending.Contents[pending.Contents.Count - 2].root).Element);
             Assert.Equal(new[] { 0, 1 }, Db.Query("SELECT version FROM DBVersion ORDER BY version").Rows.Cast<DataRow>().Select(r => (int)r[0]));
         }
 

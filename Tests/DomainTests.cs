@@ -120,6 +120,7 @@ namespace BackEnd.Tests
             Assert.Equal(typeof(int), cell.ValueType);
             Assert.Equal(new[] { "a", "b" }, ((DataGridViewComboBoxCell)new Enumerated(new[] { "a", "b" }).GridCellTemplate).Items.Cast<object>());
             Assert.Equal(typeof(System.DateTime), new GuavaData.Domain.DateTime().GridCellTemplate.ValueType);
+            Assert.Throws<DomainConversionException>(() => new GuavaData.Domain.DateTime().ConvertString("31st of never"));
         }
     }
 
@@ -177,6 +178,7 @@ namespace BackEnd.Tests
                 <condition column='a' op='ISNULL'/></operator>");
             Filter f = (Filter)Operator.FromXElement(x);
             Assert.Equal("a BETWEEN '1' AND '4' OR a IS NULL", f.ConditionString);
+            Assert.Equal("5", Condition.NewCondition(ConditionType.ARB, 5).ToString());
         }
     }
 }

@@ -50,6 +50,19 @@ namespace BackEnd.Tests
             timer.Stop();
             Assert.Equal(2, boxes);
             Assert.Equal(new object[] { "old", "young", DBNull.Value }, result.Tables[0].Rows.Cast<DataRow>().Select(r => r["group"]));
+
+            // A rule that does not compile leaves its column empty; a name holding AND, OR or NOT
+            // stays whole.
+            DataSet notes = new DataSet();
+            notes.Tables.Add("notes").Columns.Add("NOTES", typeof(string));
+            notes.Tables[0].Rows.Add("ok");
+            Column note = new Column("NOTES", new GString());
+            timer.Start();
+            result = Classifier.ApplyClassifiers(new List<ClassifierWrapper> {
+                new ClassifierWrapper(new[] { note }, new Column("broken", new GString()), "==> nothing here", ""),
+                new ClassifierWrapper(new[] { note }, new Column("seen", new GString()), "[[NOTES]] == \"ok\" ==> \"yes\"", "") }, notes);
+            timer.Stop();
+            Assert.Equal(new object[] { DBNull.Value, "yes" }, result.Tables[0].Rows[0].ItemArray);
         }
 
         [Fact]

@@ -81,12 +81,33 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "1:x:r", "2:y:" }, Lines(Db.Query("SELECT id, a, b FROM vleft")));
             Assert.Equal(new[] { "1:r" }, Lines(Read(ch, "vright", "id", "b")));
             Assert.Equal(new[] { "1:x", "2:y" }, Lines(Read(ch, "vleft", "id", "a")));
+            Db.Exec("DROP TABLE IF EXISTS vsrc", "CREATE TABLE vsrc (id int, b varchar(20))", "INSERT INTO vsrc VALUES (2, 's')");
+            Command q = new Command();
+            TableRef src = new TableRef("vsrc", q.nextTableAlias("vsrc"));
+            src.AddColumn("id", "id", new Integer());
+            src.AddColumn("b", "b", new GString(20));
+            q.root = new Insert("vright", new List<string> { "id", "b" }, src);
+            ch.PoseQueryCommand(q);
+            Assert.Equal(new[] { "1:x:r", "2:y:s" }, Lines(Db.Query("SELECT id, a, b FROM vleft")));
 
             Delete d = new Delete("vright");
             d.AddCondition("id", Condition.NewCondition(ConditionType.EQ, 1));
             ch.PoseQueryCommand(new Command(d));
-            Assert.Equal(new[] { "1:x:", "2:y:" }, Lines(Db.Query("SELECT id, a, b FROM vleft")));
-            Assert.Empty(Read(ch, "vright", "id", "b").Rows);
+            Assert.Equal(new[] { "1:x:", "2:y:s" }, Lines(Db.Query("SELECT id, a, b FROM vleft")));
+            Assert.Equal(new[] { "2:s" }, Lines(Read(ch, "vright", "id", "b")));
+
+            // Key domains are compared column by column, whatever the right table's column order.
+            Channel keyed = new Channel();
+            keyed.Add(new VMerge("el", "er"));
+            AddTable er = new AddTable("er");
+            er.AddColumn("b", new Enumerated(new[] { "z" }), false);
+            er.AddColumn("id", new Enumerated(new[] { "p" }), true);
+            ForeignKey efk = new ForeignKey("er", "el");
+            efk.AddColumn("id", "id");
+            Transaction et = new Transaction(Table("el", "id", new Enumerated(new[] { "p", "q" }), "a", new GString(20)));
+            et.Add(new Command(er));
+            et.Add(new Command(efk));
+            keyed.PoseTransactionWithEmptyProvider(et);
         }
 
         [Fact]
@@ -104,6 +125,22 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "1:n1" }, Lines(Db.Query("SELECT id, name FROM hsa")));
             Assert.Equal(new[] { "2:n2", "3:n3" }, Lines(Db.Query("SELECT id, name FROM hsb")));
             Assert.Equal(new[] { "1:n1:hsa", "2:n2:hsb", "3:n3:hsb" }, Lines(Read(ch, "hs", "id", "name", "kind")));
+
+            // Renaming the split column moves no physical column, and rows then go by the new name.
+            ch.PoseTransaction(new Transaction(new AlterColumnRename("hs", "kind", "sort")));
+            ch.PoseQueryCommand(Insert("hs", "id", 4, "name", "n4", "sort", "hsa"));
+            Assert.Equal(new[] { "1:n1", "4:n4" }, Lines(Db.Query("SELECT id, name FROM hsa")));
+            Assert.Contains("sp_rename 'other', 'else'", ch.GetSQL(new Transaction(new AlterTableRename("other", "else"))));
+            ch.PoseTransaction(new Transaction(new DropTable("hs")));
+            ch.PoseTransaction(new Transaction(Table("hs", "id", new Integer(), "sort", new Enumerated(new[] { "hsa", "hsb" }))));
+            Db.Exec("DROP TABLE IF EXISTS hssrc", "CREATE TABLE hssrc (id int, sort varchar(20))", "INSERT INTO hssrc VALUES (7, 'hsa')");
+            Command q = new Command();
+            TableRef src = new TableRef("hssrc", q.nextTableAlias("hssrc"));
+            src.AddColumn("id", "id", new Integer());
+            src.AddColumn("sort", "sort", new GString(20));
+            q.root = new Insert("hs", new List<string> { "id", "sort" }, src);
+            ch.PoseQueryCommand(q);
+            Assert.Equal(new[] { "7" }, Lines(Db.Query("SELECT id FROM hsa")));
         }
 
         [Fact]
@@ -144,6 +181,9 @@ namespace BackEnd.Tests
             row = Db.Query("SELECT added, deleted FROM aud").Rows[0];
             Assert.IsType<System.DateTime>(row["deleted"]);
             Assert.Equal(2, ch.SpikeForSemanticChanges("aud").Count);
+            Channel laidElsewhere = new Channel();
+            laidElsewhere.Add(new Audit(new List<string> { "audr" }, "added", "deleted"));
+            Assert.Contains("sp_rename 'audr.name', 'label'", laidElsewhere.GetSQL(new Transaction(new AlterColumnRename("audr", "name", "label"))));
             Assert.Empty(ch.SpikeForSemanticChanges("other"));
 
             Db.Exec("DROP TABLE IF EXISTS audshop", "CREATE TABLE audshop (id int, name varchar(20))");

@@ -25,7 +25,7 @@ namespace GuavaData
         /// <returns>arg1</returns>
         override public string ToString()
         {
-            return (string)arg1;
+            return System.Convert.ToString(arg1, System.Globalization.CultureInfo.InvariantCulture);
         }
         override public int NumArgs
         {

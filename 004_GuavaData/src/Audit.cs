@@ -129,7 +129,7 @@ namespace GuavaData
             //Column column name can change if addColumn or deleteColumn is changed.
             if (acr.OldName == addColumn) addColumn = acr.NewName;
             else if (acr.OldName == deleteColumn) deleteColumn = acr.NewName;
-            else
+            else if (tableColumns.ContainsKey(acr.Table))
             {
                 tableColumns[acr.Table].Remove(acr.OldName);
                 tableColumns[acr.Table].Add(acr.NewName);
@@ -156,6 +156,16 @@ namespace GuavaData
             tables.Remove(atr.OldName);
             // The Contains check keeps the name from appearing twice in Tables.
             if (!tables.Contains(atr.NewName)) tables.Add(atr.NewName);
+            if (tableColumns.ContainsKey(atr.OldName))
+            {
+                tableColumns[atr.NewName] = tableColumns[atr.OldName];
+                tableColumns.Remove(atr.OldName);
+            }
+            if (deprecatedColumns.ContainsKey(atr.OldName))
+            {
+                deprecatedColumns[atr.NewName] = deprecatedColumns[atr.OldName];
+                deprecatedColumns.Remove(atr.OldName);
+            }
         }
         internal override void Expand(DropColumn dc, Command c)
         {

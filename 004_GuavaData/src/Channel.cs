@@ -235,8 +235,8 @@ namespace GuavaData
                 cnew = cnew.getChild();
             }
             ((Transform)prev).Child = new EmptyProvider();
-            root.Process(t);
-            ((Transform)prev).Child = cnew;
+            try { root.Process(t); }
+            finally { ((Transform)prev).Child = cnew; }
             
         }
         /// <summary>
@@ -251,8 +251,8 @@ namespace GuavaData
             if (cnew is SqlProvider)
             {
                 root = new SqlTextProvider();
-                root.Process(t);
-                root = cnew;
+                try { root.Process(t); }
+                finally { root = cnew; }
                 return t.sqlTextResult;
             }
             // Same walk as in PoseTransactionWithEmptyProvider. The original bottom cell is put
@@ -263,8 +263,8 @@ namespace GuavaData
                 cnew = cnew.getChild();
             }
             ((Transform)prev).Child = new SqlTextProvider();
-            root.Process(t);
-            ((Transform)prev).Child = cnew;
+            try { root.Process(t); }
+            finally { ((Transform)prev).Child = cnew; }
             return t.sqlTextResult;
         }
 
@@ -425,7 +425,7 @@ namespace GuavaData
                         rc.AddValue("tbAntiCoagPlan", new GuavaData.Domain.String(), "other");
                         cols.Add("tbAntiCoagPlan");
                     }
-                    if (ran.Next(3) == 3)
+                    if (ran.Next(3) == 0)
                     {
                         rc.AddValue("cfNoSedMed", new GuavaData.Domain.TinyInteger(), byte.Parse("1"));
                         cols.Add("cfNoSedMed");
@@ -435,7 +435,7 @@ namespace GuavaData
                         rc.AddValue("cfResidualSedation", new GuavaData.Domain.TinyInteger(), byte.Parse("1"));
                         cols.Add("cfResidualSedation");
                     }
-                    if (ran.Next(3) == 3)
+                    if (ran.Next(3) == 0)
                     {
                         rc.AddValue("cbProcQualBowelPrep", new GuavaData.Domain.String(), randomQualBowelPrep());
                         cols.Add("cbProcQualBowelPrep");
@@ -561,7 +561,7 @@ namespace GuavaData
         public void MoreTests()
         {
             int numTests = 1;
-            file = new StreamWriter(new FileStream("tests.csv", FileMode.OpenOrCreate));
+            file = new StreamWriter(new FileStream("tests.csv", FileMode.Create));
             runAddDropColumnTest(numTests);
             file.Close();
         }
@@ -786,7 +786,7 @@ namespace GuavaData
         /// </summary>
         private void runDeleteTest(int numTests)
         {
-            TextWriter file = new StreamWriter(new FileStream("delete.csv",FileMode.OpenOrCreate));
+            TextWriter file = new StreamWriter(new FileStream("delete.csv",FileMode.Create));
             file.WriteLine("delete test");
             Stopwatch t = new Stopwatch();
             for (int i = 0; i < numTests; i++)
@@ -850,7 +850,7 @@ namespace GuavaData
         }
         private string randomLevelSed()
         {
-            if (r.Next(1, 2) == 1)
+            if (r.Next(1, 3) == 1)
                 return "General anesthesia";
             else
                 return "";

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.CodeDom.Compiler;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.CSharp;
 
@@ -50,9 +51,9 @@ namespace GuavaData
     /// </summary>
         public static Classifier Build(ClassifierWrapper c)
         {
-            string userInput = c.classifierCode.Replace("AND", "&&");
-            userInput = userInput.Replace("OR", "||");
-            userInput = userInput.Replace("NOT", "!");
+            string userInput = Regex.Replace(c.classifierCode, @"\bAND\b", "&&");
+            userInput = Regex.Replace(userInput, @"\bOR\b", "||");
+            userInput = Regex.Replace(userInput, @"\bNOT\b", "!");
             userInput = userInput.Replace("<>", "!=");
             string nullTest = "if (";
             foreach (Column col in c.input)
@@ -69,7 +70,7 @@ namespace GuavaData
                 userInput = userInput.Replace(handle, cast);
                 nullTest += "Convert.IsDBNull(dr[\"" + col.Name + "\"]) ||";
             }
-            nullTest = nullTest.Substring(0, nullTest.Length - 3) + ") return DBNull.Value;" + Environment.NewLine;
+            nullTest = c.input.Count == 0 ? "" : nullTest.Substring(0, nullTest.Length - 3) + ") return DBNull.Value;" + Environment.NewLine;
             userInput = userInput.Replace("[[", "dr[\"");
             userInput = userInput.Replace("]]", "\"] as string");
             string[] userInputLines = userInput.Split(Environment.NewLine.ToCharArray());
@@ -84,7 +85,7 @@ namespace GuavaData
                 //default case
                 else
                 {
-                    if (s.Substring(0, 3).Equals("==>")) s = "true " + s;
+                    if (s.StartsWith("==>")) s = "true " + s;
                     s = s.Replace("==>", ") return ");
                     userBody = userBody + "if (" + s + ";" + Environment.NewLine;
                 }
@@ -157,7 +158,7 @@ namespace GuavaData
 
                 System.Data.DataRow row = dtResult.NewRow();
                 for (int i = 0; i < lcw.Count; i++)
-                    row[lcw[i].output.Name] = lc[i].Evaluate(dr);
+                    row[lcw[i].output.Name] = lc[i] == null ? DBNull.Value : lc[i].Evaluate(dr);
                 dtResult.Rows.Add(row);
             }
             return ret;

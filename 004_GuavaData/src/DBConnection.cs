@@ -127,7 +127,8 @@ namespace GuavaData
                     if (conn is SqlConnection)
                         cmdT = new SqlCommand(dropTest, conn as SqlConnection);
                     else
-                        cmdT = new MySqlCommand(dropTest, conn as MySqlConnection);
+                        cmdT = conn.CreateCommand();
+                    cmdT.CommandText = dropTest;
                    
                      int exeT = cmdT.ExecuteNonQuery();
                 }
@@ -137,7 +138,8 @@ namespace GuavaData
                 if (conn is SqlConnection)
                     cmd = new SqlCommand(createTest, conn as SqlConnection);
                 else
-                    cmd = new MySqlCommand(createTest, conn as MySqlConnection);
+                    cmd = conn.CreateCommand();
+                cmd.CommandText = createTest;
                 int exe = cmd.ExecuteNonQuery();
             }
 
@@ -224,6 +226,7 @@ namespace GuavaData
                 catch (Exception e2)
                 {
                     MessageBox.Show(e2.Message);
+                    throw;
                 }
             }
             Open();

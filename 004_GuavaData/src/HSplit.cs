@@ -118,6 +118,7 @@ namespace GuavaData
                 c1 = new Command(new DropTable(s));
                 newCommands.Add(c1);
             }
+            this.cin.Clear();
 
             c.NotifyChange(newCommands.ToArray());
         }
@@ -130,13 +131,16 @@ namespace GuavaData
             Command c1;
             foreach (string s in this.cin)
             {
+                // No physical table holds cin1, so a rename of it issues no commands.
+                if (acr.OldName == this.cin1) break;
                 c1 = new Command(new AlterColumnRename(s, acr.OldName, acr.NewName));
                 newCommands.Add(c1);
             }
 
             // Commands are issued before the logical column map is rebuilt; a rename of cin1
-            // itself changes only the map, since no physical table holds that column.
+            // itself changes only the map and cin1, since no physical table holds that column.
             c.NotifyChange(newCommands.ToArray());
+            if (acr.OldName == this.cin1) this.cin1 = acr.NewName;
 
             // A new dictionary is built instead of swapping the key in place, so entry order
             // follows the original columns.
@@ -393,8 +397,10 @@ namespace GuavaData
 
         internal override void Expand(AlterTableRename atr, Command c)
         {
-            // Table renames are swallowed: an empty command list replaces the original and nothing
-            // reaches the child.
+            // Renames of other tables pass on unchanged. A rename of t is swallowed: an empty
+            // command list replaces it, since the physical tables are named after cin1's values.
+            if (atr.OldName != this.t) return;
+            this.t = atr.NewName;
             c.NotifyChange(new Command[0]);
         }
 

@@ -65,7 +65,7 @@ namespace GuavaData
             List<Operator> newChildren = new List<Operator>();
             foreach (Operator child in children)
                 newChildren.Add(child.Clone());
-            return new Intersect(newChildren);
+            return new Intersect(newChildren, alias);
         }
 
         override public void NotifyChange(Operator old, Operator newOp)

@@ -75,9 +75,9 @@ namespace GuavaData
             if (logging)
             {
                 if (file == null)
-                    docName = DEFAULT_DOC_NAME;
+                    docName = System.IO.Path.Combine(path ?? "", DEFAULT_DOC_NAME);
                 else
-                    docName = file;
+                    docName = System.IO.Path.Combine(path ?? "", file);
                 channel = c;
                 // Any failure to load (missing file, bad XML) starts a new log seeded from the
                 // starting schema. An existing file is used as is and sch is ignored.
@@ -222,9 +222,8 @@ namespace GuavaData
             else if (op is DropElement)
             {
                 DropElement de = (DropElement)op;
-                // No "value" attribute is written here, but the replay of an element delete reads
-                // one.
-                writeDDL(new XElement("element", new XAttribute("type", "delete"), new XAttribute("column", de.Column), new XAttribute("table", de.Table)));
+                // The replay of an element delete reads the element from "value".
+                writeDDL(new XElement("element", new XAttribute("type", "delete"), new XAttribute("column", de.Column), new XAttribute("value", de.Element), new XAttribute("table", de.Table)));
             }
             else if (op is ForeignKey)
             {

@@ -175,7 +175,7 @@ namespace GuavaData
                 for (int j = 0; j < fks[i].ParentConditionColumns.Count; j++)
                     whereStatement.Add(fks[i].ParentConditionColumns[j] + fks[i].ParentConditions[j].ToString());
                 //create project statement
-                selects.Add("SELECT " + String.Join(", ", selects2.ToArray()) + " FROM " + fks[i].ParentTable + (whereStatement.Count > 0 ? " WHERE " + String.Join(", ", whereStatement.ToArray()) : ""));
+                selects.Add("SELECT " + String.Join(", ", selects2.ToArray()) + " FROM " + fks[i].ParentTable + (whereStatement.Count > 0 ? " WHERE " + String.Join(" AND ", whereStatement.ToArray()) : ""));
 
                 string conditionString = ChildConditionsFromFK(fks[i]);
                 // An empty string means the foreign key has no child conditions. It is skipped so
@@ -384,8 +384,7 @@ namespace GuavaData
         /// <summary>
         /// Each queued key becomes either a declared constraint or a trigger. The generated text is
         /// written to the console, not run here. CreateTier2ForeignKey, however, does run its DROP
-        /// statements directly. The work list is never cleared, so keys are handled again on later
-        /// calls.
+        /// statements directly. The work list is then cleared, so each key is handled once.
         /// </summary>
         protected void ProcessForeignKeys()
         {
@@ -410,6 +409,7 @@ namespace GuavaData
                 }
                 st = null;
             }
+            fkWorkList.Clear();
         }
 
         /// <summary>

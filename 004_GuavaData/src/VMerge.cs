@@ -256,9 +256,8 @@ namespace GuavaData
                                 throw new Exception("Key " + col + " is not in table to be merged with.");
                             //Check that domains matches
                             Enumerated domainLeft = inputColumnsLeft[col] as Enumerated;
-                            // Key domains are looked up by the key's position in at.Keys, but the
-                            // stored domain below is looked up by its position in at.Columns.
-                            Enumerated domainRight = newInputColumnDomainsRight[newInputKeysRight.IndexOf(col)] as Enumerated;
+                            // Domains are looked up by the key's position in at.Columns.
+                            Enumerated domainRight = newInputColumnDomainsRight[newInputColumnsRight.IndexOf(col)] as Enumerated;
                             // Only enumerated key domains are compared: every right item must
                             // appear in the left domain, e.g. right {a,b} against left {a,b,c}
                             // passes, right {a,d} throws.
@@ -498,9 +497,8 @@ namespace GuavaData
                             continue;
                         }
                         keysInsert.Add(column.ColumnName);
-                        // Non-key values take their domain from inputColumnsLeft, so a column
-                        // known only on the right side fails on this lookup.
-                        updateRow.AddValue(column.ColumnName, this.inputColumnsLeft[column.ColumnName], row[column]);
+                        // Non-key values take their domain from the side that holds the column.
+                        updateRow.AddValue(column.ColumnName, this.inputColumnsLeft.ContainsKey(column.ColumnName) ? this.inputColumnsLeft[column.ColumnName] : this.inputColumnsRight[column.ColumnName], row[column]);
                     }
                     var update = new Update(left, tempColumns1, conditions, keysInsert, updateRow);
                     commands.Add(new Command(update));
@@ -631,10 +629,9 @@ namespace GuavaData
 
         public static VMerge FromXElement(XElement x)
         {
-            // Attribute() returns null for a missing attribute, so .Value throws here before the
-            // null check below is reached.
-            string left = x.Attribute("left").Value;
-            string right = x.Attribute("right").Value;
+            // A missing attribute reads as null and fails the check below.
+            string left = (string)x.Attribute("left");
+            string right = (string)x.Attribute("right");
 
             if (left != null && right != null)
                 return new VMerge(left, right);

@@ -219,14 +219,17 @@ namespace GuavaData.Domain
             if (s == null || s == "") return null;
             try
             {
-                // Convert.ToDateTime raises FormatException for unreadable text, and only
-                // InvalidCastException is turned into a DomainConversionException, so a
-                // FormatException passes up unchanged.
+                // Convert.ToDateTime raises FormatException for unreadable text; it becomes a
+                // DomainConversionException like an InvalidCastException.
                 return System.Convert.ToDateTime(s);
             }
             catch (InvalidCastException ice)
             {
                 throw new /*Domain.*/DomainConversionException(ice.Message);
+            }
+            catch (FormatException fe)
+            {
+                throw new /*Domain.*/DomainConversionException(fe.Message);
             }
         }
 
