@@ -32,9 +32,10 @@ namespace BackEnd.Tests
         /// <summary>
         /// Starts the connector as its README does, with or without the sample's channel and GTree,
         /// sends each list of lines as one client from the given address, and returns what each
-        /// is answered and whether the process ended.
+        /// is answered and whether the process ended. Clients are answered one after another, or
+        /// all sent first and then read when together is set.
         /// </summary>
-        static List<List<string>> Ask(string provider, string user, string password, bool sample, out bool ended, params (string host, IEnumerable<string> lines)[] sessions)
+        static List<List<string>> Ask(string provider, string user, string password, bool sample, out bool ended, bool together, params (string host, IEnumerable<string> lines)[] sessions)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -48,6 +49,7 @@ namespace BackEnd.Tests
             using (Process p = Process.Start(psi))
             {
                 List<List<string>> answers = new List<List<string>>();
+                List<TcpClient> waiting = new List<TcpClient>();
                 foreach (var session in sessions)
                 {
                     TcpClient client = null;
@@ -60,15 +62,22 @@ namespace BackEnd.Tests
                     foreach (string l in session.lines) w.WriteLine(l);
                     w.Flush();
                     client.Client.Shutdown(SocketShutdown.Send);
-                    List<string> answer = new List<string>();
-                    StreamReader r = new StreamReader(client.GetStream());
-                    for (string l = r.ReadLine(); l != null; l = r.ReadLine()) answer.Add(l);
-                    answers.Add(answer);
+                    waiting.Add(client);
+                    if (!together) answers.Add(Read(client));
                 }
+                if (together) answers.AddRange(waiting.Select(Read));
                 ended = p.WaitForExit(sessions.Last().lines.Contains("QUIT") ? 20000 : 0);
                 if (!ended) p.Kill();
                 return answers;
             }
+        }
+
+        static List<string> Read(TcpClient client)
+        {
+            List<string> answer = new List<string>();
+            StreamReader r = new StreamReader(client.GetStream());
+            for (string l = r.ReadLine(); l != null; l = r.ReadLine()) answer.Add(l);
+            return answer;
         }
 
         static IEnumerable<string> Lines(string file)
@@ -79,7 +88,7 @@ namespace BackEnd.Tests
         static List<string> Query(string file, string provider = "MySQL", string user = "root", string password = "root")
         {
             bool ended;
-            return Ask(provider, user, password, true, out ended, ("127.0.0.1", Lines(file)))[0];
+            return Ask(provider, user, password, true, out ended, false, ("127.0.0.1", Lines(file)))[0];
         }
 
         static List<string> Sorted(List<string> answer)
@@ -97,7 +106,7 @@ namespace BackEnd.Tests
             string remote = NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(u => u.Address)
                 .First(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a)).ToString();
             bool ended;
-            List<List<string>> answers = Ask("MySQL", "root", "root", true, out ended,
+            List<List<string>> answers = Ask("MySQL", "root", "root", true, out ended, false,
                 (local, Lines("query.xml")), (local, Lines("filter.xml")), (local, Lines("project.xml")),
                 (local, new[] { "<?xml version=\"1.0\"?>", "<operator type=\"tableRef\" table=\"Nowhere\" alias=\"Nowhere_1\"><column name=\"id\"/></operator>", "_END_" }),
                 (local, new[] { "<?xml version=\"1.0\"?>" }), (remote, new[] { "QUIT" }), (local, Lines("project.xml")), (local, new[] { "QUIT" }));
@@ -112,7 +121,8 @@ namespace BackEnd.Tests
             Assert.Equal(Sorted(answers[2]), Sorted(answers[6]));
             Assert.Empty(answers[7]);
             Assert.True(ended);
-            Assert.Equal(Sorted(answers[1]), Sorted(Ask("MySQL", "root", "root", false, out ended, (local, Lines("filter.xml")))[0]));
+            Assert.All(Ask("MySQL", "root", "root", false, out ended, true, (local, Lines("filter.xml")), (local, Lines("filter.xml")), (local, Lines("filter.xml")), (local, Lines("filter.xml"))),
+                answer => Assert.Equal(Sorted(answers[1]), Sorted(answer)));
         }
 
         [Fact]

@@ -38,6 +38,9 @@ namespace ChannelConnector
 
         static Channel channel;
 
+        // Client threads share the one database connection, so they query it one at a time.
+        static Object queryLock = new Object();
+
         static void Main(string[] args)
         {
 
@@ -211,10 +214,14 @@ namespace ChannelConnector
                         nextMessage = reader.ReadLine();
                     }
 
-                    String x = McServer.queryString(XDocument.Parse(message));
-                    Console.WriteLine(x);
+                    System.Data.DataSet ds;
+                    lock (queryLock)
+                    {
+                        String x = McServer.queryString(XDocument.Parse(message));
+                        Console.WriteLine(x);
 
-                    var ds = McServer.tcpQueryDB(XDocument.Parse(message));
+                        ds = McServer.tcpQueryDB(XDocument.Parse(message));
+                    }
 
                     //send query results to client
                     for (int T = 0; T < ds.Tables.Count; T++)
@@ -253,8 +260,13 @@ namespace ChannelConnector
             }
             catch (Exception e)
             {
-                writer.WriteLine("DB error: " + e.Message);
-                writer.Close();
+                // A client that has gone can no longer be told; the server carries on.
+                try
+                {
+                    writer.WriteLine("DB error: " + e.Message);
+                    writer.Close();
+                }
+                catch (IOException) { }
                 clientStream.Close();
                 tcpClient.Close();
                 Console.WriteLine("DB error: " + e.Message);
