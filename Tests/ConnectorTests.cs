@@ -62,8 +62,8 @@ namespace BackEnd.Tests
                     foreach (string l in session.lines) w.WriteLine(l);
                     w.Flush();
                     client.Client.Shutdown(SocketShutdown.Send);
-                    waiting.Add(client);
-                    if (!together) answers.Add(Read(client));
+                    if (together) waiting.Add(client);
+                    else answers.Add(Read(client));
                 }
                 if (together) answers.AddRange(waiting.Select(Read));
                 ended = p.WaitForExit(sessions.Last().lines.Contains("QUIT") ? 20000 : 0);
