@@ -69,7 +69,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SchemaChangesOnMariaDB()
         {
-            Db.Exec("DROP TABLE IF EXISTS qschema");
+            Db.Exec("DROP TABLE IF EXISTS qschema", "DROP TABLE IF EXISTS qkid", "DROP TABLE IF EXISTS qpar");
             Channel ch = new Channel();
             AddTable at = new AddTable("qschema");
             at.AddColumn("id", new Integer(), true);
@@ -100,7 +100,6 @@ namespace BackEnd.Tests
             Assert.Empty(Columns("qschema"));
 
             // A foreign key handled in one transaction is not handled again in the next.
-            Db.Exec("DROP TABLE IF EXISTS qkid", "DROP TABLE IF EXISTS qpar");
             AddTable par = new AddTable("qpar");
             par.AddColumn("id", new Integer(), true);
             par.AddColumn("k", new Integer(), true);
