@@ -22,7 +22,7 @@ namespace BackEnd.Tests
     public class ConnectorTests
     {
         internal static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
-        static readonly string Sample = Path.Combine(Root, "002_ChannelConnector", "sample");
+        static readonly string Sample = Path.Combine(Root, "ChannelConnector", "sample");
 
         static void LoadSample()
         {
@@ -42,7 +42,7 @@ namespace BackEnd.Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             ProcessStartInfo psi = new ProcessStartInfo("mono", string.Join(" ", new[] {
-                Path.Combine(Root, "002_ChannelConnector", "bin", "Debug", "net48", "ChannelConnector.exe"),
+                Path.Combine(Root, "ChannelConnector", "bin", "Debug", "net48", "ChannelConnector.exe"),
                 "-p", port.ToString(), "-s", Db.Host, "-u", user, "-P", password, "-d", Db.Database, "-sp", provider }
                 .Concat(sample ? new[] { "-c", Path.Combine(Sample, "channel.xml"), "-g", Path.Combine(Sample, "gtree.xml") } : new string[0])))
             { UseShellExecute = false, RedirectStandardOutput = true };

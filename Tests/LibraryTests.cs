@@ -193,7 +193,7 @@ namespace BackEnd.Tests
         [Fact]
         public void XQueryProxyRunsAQueryOverItsFile()
         {
-            string books = Path.Combine(ConnectorTests.Root, "003_XQueryProxy", "example", "books.xml");
+            string books = Path.Combine(ConnectorTests.Root, "XQueryProxy", "example", "books.xml");
             XQueryProxy.Query q = new XQueryProxy.Query();
             Assert.Equal("<title>Data on the Web</title>", q.Execute(books, "bib", "for $b in doc(\"bib\")/books/book[price < 50] return $b/title"));
             Assert.Equal("3", q.Execute(books, "bib", "count($bib//book)"));
@@ -213,8 +213,8 @@ namespace BackEnd.Tests
         {
             string exe = Path.Combine("examples", "bin", "Debug", "net48", "Examples.exe");
             Assert.Equal("<title>TCP/IP Illustrated</title><title>The Economics of Technology</title>",
-                Run(exe, "xquery 003_XQueryProxy/example/books.xml bib \"for $b in $bib/books/book[price > 50] return $b/title\"").Trim());
-            string sql = Run(exe, "sql 002_ChannelConnector/sample/channel.xml 002_ChannelConnector/sample/gtree.xml 002_ChannelConnector/sample/query.xml");
+                Run(exe, "xquery XQueryProxy/example/books.xml bib \"for $b in $bib/books/book[price > 50] return $b/title\"").Trim());
+            string sql = Run(exe, "sql ChannelConnector/sample/channel.xml ChannelConnector/sample/gtree.xml ChannelConnector/sample/query.xml");
             Assert.Contains("CREATE TABLE Patient (id uniqueidentifier NOT NULL", sql);
             Assert.Contains("ALTER TABLE Patient ADD city nvarchar(50) NULL", sql);
             Assert.Contains("FROM Patient AS Demographics_1 WHERE", sql);
@@ -223,7 +223,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ChannelBuilderDrawsNodesAtTheirDepths()
         {
-            string exe = Path.Combine(ConnectorTests.Root, "001_MultiClassDBAChannelBuilder", "bin", "Debug", "net48", "MultiClassDBAChannelBuilder.exe");
+            string exe = Path.Combine(ConnectorTests.Root, "MultiClassDBAChannelBuilder", "bin", "Debug", "net48", "MultiClassDBAChannelBuilder.exe");
             ProcessStartInfo psi = new ProcessStartInfo("mono", exe + " load::raw clean:raw:clean report:clean,raw:report") { UseShellExecute = false, RedirectStandardOutput = true };
             using (Process p = Process.Start(psi))
             {

@@ -175,7 +175,7 @@ namespace BackEnd.Tests
 
         /// <summary>
         /// On PostgreSQL the physical table is laid by hand and the logical one passed through the
-        /// channel alone; the server functions come from 004_GuavaData/postgres.sql.
+        /// channel alone; the server functions come from GuavaData/postgres.sql.
         /// </summary>
         static Channel OnPostgres(Transform tf, AddTable logical, params string[] sql)
         {

@@ -1,5 +1,5 @@
 // Stand-in for the old Microsoft.Xml.XQuery library, which no registry serves. It holds only the
-// members that 003_XQueryProxy calls, and hands the evaluation on to the XPath2 package: a query
+// members that XQueryProxy calls, and hands the evaluation on to the XPath2 package: a query
 // names each registered file by its alias, as doc("alias"), document("alias") or $alias.
 using System;
 using System.Collections;
