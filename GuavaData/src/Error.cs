@@ -21,9 +21,7 @@ namespace GuavaData
 
         public override void NotifyChange(Operator old, Operator newOp)
         {
-            // The object casts force a reference comparison, so an overloaded == on Operator
-            // cannot match a merely equal operator.
-            if ((object)query == (object)old)
+            if (query == old)
                 query = newOp;
         }
 
@@ -53,7 +51,7 @@ namespace GuavaData
 
         public override void Visit(Channel c, string table)
         {
-            c.MapAliases((Operator)this, table);
+            c.MapAliases(this, table);
         }
     }
 }

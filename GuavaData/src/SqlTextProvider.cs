@@ -33,7 +33,7 @@ namespace GuavaData
             {
                 // The visitor returns the SQL text for a command, or null when that command
                 // produces no text; null results are skipped.
-                r = (SqlText)c.root.Visit(this);
+                r = c.root.Visit(this);
 
                 if (r != null)
                     t.sqlTextResult = t.sqlTextResult + r.ToString() + Environment.NewLine;
