@@ -224,20 +224,20 @@ namespace ChannelConnector
                     }
 
                     //send query results to client
-                    for (int T = 0; T < ds.Tables.Count; T++)
+                    for (int t = 0; t < ds.Tables.Count; t++)
                     {
-                        writer.WriteLine(ds.Tables[T].Rows.Count.ToString());
+                        writer.WriteLine(ds.Tables[t].Rows.Count.ToString());
 
                         String colList = "";
-                        foreach (System.Data.DataColumn c in ds.Tables[T].Columns)
+                        foreach (System.Data.DataColumn c in ds.Tables[t].Columns)
                             colList += "," + c.ColumnName;
                         writer.WriteLine(colList.Substring(1));
 
                         String dataRow = "";
-                        for (int i = 0; i < ds.Tables[T].Rows.Count; i++)
+                        for (int i = 0; i < ds.Tables[t].Rows.Count; i++)
                         {
                             dataRow = "";
-                            foreach (var item in ds.Tables[T].Rows[i].ItemArray)
+                            foreach (var item in ds.Tables[t].Rows[i].ItemArray)
                             {
                                 if (item is DBNull)
                                 {

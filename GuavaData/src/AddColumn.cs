@@ -63,8 +63,7 @@ namespace GuavaData
         public override Operator Clone()
         {
             // Shallow copy: the clone shares the same Domain instance as this one.
-            AddColumn ac = new AddColumn(table, column, domain);
-            return ac;
+            return new AddColumn(table, column, domain);
         }
 
         public override void Visit(Channel c, string table)

@@ -173,11 +173,11 @@ namespace GuavaData
 
                     }
                 }
-            bool flag = false;
+            bool insertOnly = false;
              if(string.Equals(x.Attribute("insertOnly").Value, "true", StringComparison.OrdinalIgnoreCase))
-                flag = true;
+                insertOnly = true;
             if (f != null && newCol != null && tables.Count > 0)
-                return new Adorn(tables, newCol, f, flag);
+                return new Adorn(tables, newCol, f, insertOnly);
             else throw new Exception("Error while loading Adorn from XML");
         }
 

@@ -96,8 +96,7 @@ namespace GuavaData
                 }
             }
 
-            object[] output = { r };
-            return output;
+            return new object[] { r };
         }
         public XElement ToXElement()
         {
@@ -220,8 +219,7 @@ namespace GuavaData
             if(columnInputs.Length != 1) throw new Exception("ReverseBitmask: Expected only a single input, but received "+columnInputs.Length+".");
             // For position 2 and column x this gives "(x & 4)/4". On an integer column that
             // evaluates to 0 or 1.
-            string s = "(" + columnInputs[0] + " & " + (int)Math.Pow(2, position) + ")/" + (int)Math.Pow(2,position);
-            return s;
+            return "(" + columnInputs[0] + " & " + (int)Math.Pow(2, position) + ")/" + (int)Math.Pow(2,position);
         }
     }
 }

@@ -190,8 +190,7 @@ namespace GuavaData
         public DataSet PoseRawQuery(String s)
         {
            // Goes straight to DBConnection and skips every transform in the chain.
-           DataSet dt = DBConnection.ExecuteQuery(s);
-           return dt;
+           return DBConnection.ExecuteQuery(s);
         }
 
         /// <summary>
@@ -353,7 +352,6 @@ namespace GuavaData
             sp.sw.Reset();
             sp.prov.Reset();
 
-            bool ulceration = true;
             Random ran = new Random();
 
             List<Guid> guidList = new List<Guid>();

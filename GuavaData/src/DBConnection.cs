@@ -130,7 +130,7 @@ namespace GuavaData
                         cmdT = conn.CreateCommand();
                     cmdT.CommandText = dropTest;
                    
-                     int exeT = cmdT.ExecuteNonQuery();
+                     cmdT.ExecuteNonQuery();
                 }
                 catch { }
                 string createTest = "CREATE DATABASE " + t;

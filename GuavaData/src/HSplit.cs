@@ -573,8 +573,7 @@ namespace GuavaData
         {
             // The inverse merges the physical tables back into t, using the current list of table
             // names.
-            HMerge hm = new HMerge(this.cin, this.t, this.cin1);
-            return hm;
+            return new HMerge(this.cin, this.t, this.cin1);
         }
 
         public override List<XElement> ToXElement()

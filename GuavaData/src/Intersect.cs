@@ -80,9 +80,8 @@ namespace GuavaData
                 }
             foreach (int i in ls)
             {
-                index = i;
-                children.RemoveAt(index);
-                children.Insert(index, newOp);
+                children.RemoveAt(i);
+                children.Insert(i, newOp);
             }
 
         }

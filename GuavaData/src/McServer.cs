@@ -45,8 +45,7 @@ namespace GuavaData
             if (c != null)
                 ds = ch.PoseQueryCommand(c);
             String result = ds.GetXml();
-            XDocument xml = XDocument.Parse(result);
-            return xml;
+            return XDocument.Parse(result);
         }
        public static DataSet tcpQueryDB(XDocument query)
        {

@@ -123,7 +123,7 @@ namespace GuavaData {
         public string PivotValueList {
             get {
                 List<string> strList = new List<string>(foldValues.Keys);
-                string sCOS;
+                string valueList;
 
                 // Expects at least one key, each containing a double-quoted part. The text between
                 // the first two quotes becomes the literal and the whole key the alias, so the key
@@ -133,15 +133,15 @@ namespace GuavaData {
                     // Map each quoted key back to the original attribute value.
 
                     // first, let's pull off the first attribute name, and use it to seed our list.
-                    sCOS = "('" + strList[0].Split('\"')[1] + "' AS " + strList[0]; 
+                    valueList = "('" + strList[0].Split('\"')[1] + "' AS " + strList[0]; 
                     // now we can get into the loop.
                     for (int i = 1; i < strList.Count; i++)
                     {
-                        sCOS += ", '" + strList[i].Split('\"')[1] + "' AS " + strList[i];
+                        valueList += ", '" + strList[i].Split('\"')[1] + "' AS " + strList[i];
                     }
                     // for "pivot" to work in oracle, we need a closing paren at the end.
-                    sCOS += ")";
-                    return sCOS;
+                    valueList += ")";
+                    return valueList;
                 }
 
                 // Builds a bracketed list. Keys A and B give ([A], [B]), and no keys give an empty
@@ -149,13 +149,13 @@ namespace GuavaData {
                 if (strList.Count == 0)
                     return "";
 
-                sCOS = "([" + strList[0] + "]";
+                valueList = "([" + strList[0] + "]";
                 for (int i = 1; i < strList.Count; i++)
                 {
-                    sCOS += ", [" + strList[i] + "]";
+                    valueList += ", [" + strList[i] + "]";
                 }
-                sCOS += ")";
-                return sCOS;
+                valueList += ")";
+                return valueList;
             }
         }
         /// <summary>

@@ -158,34 +158,34 @@ namespace GuavaData {
             get {
                 // Joined with ", ", as in "Id, Ver", and empty when there is no primary key.
                 // fkString uses the same format.
-                string sCOS = "";
+                string columnList = "";
                 if(pkColumns.Count>0) {
                     bool isF = true;
                     foreach(Column c in pkColumns) {
-                        if(isF) sCOS += c.Name;
-                        else sCOS += ", " + c.Name;
+                        if(isF) columnList += c.Name;
+                        else columnList += ", " + c.Name;
                         isF = false;
                     }
                 }
-                return sCOS;
+                return columnList;
             }
         }
         public string fkString
         {
             get
             {
-                string sCOS = "";
+                string columnList = "";
                 if (fkColumns.Count > 0)
                 {
                     bool isF = true;
                     foreach (Column c in fkColumns)
                     {
-                        if (isF) sCOS += c.Name;
-                        else sCOS += ", " + c.Name;
+                        if (isF) columnList += c.Name;
+                        else columnList += ", " + c.Name;
                         isF = false;
                     }
                 }
-                return sCOS;
+                return columnList;
             }
         }
         /// <summary>
@@ -200,11 +200,11 @@ namespace GuavaData {
                 throw new Exception("Cannot create table " + tableName + " with no columns.");
             if (pkColumns.Count <= 0)
                 throw new Exception("Cannot create table " + tableName + " with no primary key.");
-            string sTreasure = "CREATE TABLE " + tableName + " (";
+            string createStatement = "CREATE TABLE " + tableName + " (";
             foreach (Column c in columns)
-                sTreasure += c.ToString() + ", ";
+                createStatement += c.ToString() + ", ";
             if (pkString != "")
-                sTreasure += "CONSTRAINT pk_" + tableName + " PRIMARY KEY CLUSTERED (" + pkString + ")";
+                createStatement += "CONSTRAINT pk_" + tableName + " PRIMARY KEY CLUSTERED (" + pkString + ")";
             // Handle foreign keys.
             Scheme parent = null;
             // The foreign key is written only when exactly one table in the container lists this
@@ -217,18 +217,18 @@ namespace GuavaData {
                     if(parent == null)
                         parent = parts;
                     else
-                        return sTreasure + ")";
+                        return createStatement + ")";
                 }
             }
             if (parent != null)
             {
                 // Foreign key columns pair with the parent's key columns by position, so both
                 // lists must be in the same order.
-                sTreasure += ", CONSTRAINT fk_" + tableName + " FOREIGN KEY (" + fkString + ") REFERENCES ";
-                sTreasure += parent.tableName + " (" + parent.pkString + ") ON DELETE CASCADE ON UPDATE CASCADE";
+                createStatement += ", CONSTRAINT fk_" + tableName + " FOREIGN KEY (" + fkString + ") REFERENCES ";
+                createStatement += parent.tableName + " (" + parent.pkString + ") ON DELETE CASCADE ON UPDATE CASCADE";
             }
-            sTreasure += ")";
-            return sTreasure;
+            createStatement += ")";
+            return createStatement;
         }
 
         /// <summary>

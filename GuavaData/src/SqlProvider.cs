@@ -629,8 +629,7 @@ namespace GuavaData
 
         public SqlText Transform(Check ch)
         {
-            SqlText result = new SqlText();
-            return result;
+            return new SqlText();
         }
 
         public SqlText Transform(CrossJoin cj)

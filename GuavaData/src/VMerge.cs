@@ -605,8 +605,7 @@ namespace GuavaData
             foreach(String s in inputColumnsRight.Keys){
                 cols.Add(s);
             }
-            VSplit vs = new VSplit(left, right, cols);
-            return vs;
+            return new VSplit(left, right, cols);
             
         }
 

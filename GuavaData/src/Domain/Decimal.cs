@@ -198,8 +198,7 @@ namespace GuavaData.Domain
 
         internal static Decimal FromDBInfoRow(DataRow dr)
         {
-            Decimal de = new Decimal();
-            return de;
+            return new Decimal();
         }
 
         public override Domain Clone

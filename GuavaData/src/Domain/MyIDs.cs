@@ -131,8 +131,7 @@ namespace GuavaData.Domain
         }
         internal static UniqueIdentifier FromDBInfoRow(DataRow dr)
         {
-            UniqueIdentifier ui = new UniqueIdentifier();
-            return ui;
+            return new UniqueIdentifier();
         }
 
         public override Domain Clone

@@ -196,8 +196,7 @@ namespace GuavaData.Domain
 
         internal static Single FromDBInfoRow(DataRow dr)
         {
-            Single sin = new Single();
-            return sin;
+            return new Single();
         }
 
         public override Domain Clone

@@ -203,8 +203,7 @@ namespace GuavaData.Domain
 
         internal static TinyInteger FromDBInfoRow(DataRow dr)
         {
-            TinyInteger ti = new TinyInteger();
-            return ti;
+            return new TinyInteger();
         }
 
         public override Domain Clone
