@@ -279,10 +279,10 @@ namespace GuavaData
             string[] x = new string[4];
             x[0] = catalog;
             x[1] = "dbo";
-            DataTable dtProfCerts = conn.GetSchema("ForeignKeys", x);
+            DataTable dtForeignKeys = conn.GetSchema("ForeignKeys", x);
             Close();
 
-            return dtProfCerts;
+            return dtForeignKeys;
         }
         public static DataTable getTriggers()
         {

@@ -296,9 +296,8 @@ namespace GuavaData
             var fkColumns = DBConnection.getForeignKeys();
             var triggerData = DBConnection.getTriggers();
 
-            foreach (var o in allColumns.Rows)
+            foreach (System.Data.DataRow row in allColumns.Rows)
             {
-                System.Data.DataRow row = (System.Data.DataRow)o;
                 string tablename = (string)row["TABLE_NAME"];
                 if (!columnsPerTable.ContainsKey(tablename))
                 {
@@ -307,15 +306,13 @@ namespace GuavaData
                 columnsPerTable[tablename].Add((string)row["COLUMN_NAME"]);
             }
 
-            foreach (var oi in fkColumns.Rows)
+            foreach (System.Data.DataRow row in fkColumns.Rows)
             {
-                System.Data.DataRow row = (System.Data.DataRow)oi;
                 foreignKeys.Add((string)row["CONSTRAINT_NAME"]);
             }
 
-            foreach (var oi in triggerData.Rows)
+            foreach (System.Data.DataRow row in triggerData.Rows)
             {
-                System.Data.DataRow row = (System.Data.DataRow)oi;
                 triggers.Add((string)row["name"]);
             }
         }
@@ -943,9 +940,9 @@ namespace GuavaData
                 {
                     result.Add(kvp.Value, po.NewAlias + "." + kvp.Key);
                 }
-                foreach (string forVal in po.FoldValues.Keys)
+                foreach (string foldValue in po.FoldValues.Keys)
                 {
-                    result.Add(po.FoldValues[forVal], "[" + forVal + "]");
+                    result.Add(po.FoldValues[foldValue], "[" + foldValue + "]");
                 }
 
                 result.From.Append("(");
@@ -979,15 +976,15 @@ namespace GuavaData
                 // for mySQL, do left join...
                 int i = 0;
                 st2 = po.Child.Visit(this);
-                foreach (string forVal in po.FoldValues.Keys)
+                foreach (string foldValue in po.FoldValues.Keys)
                 {
                     i++;
-                    result.Add(po.FoldValues[forVal], "U_0" + i + "." + forVal);
+                    result.Add(po.FoldValues[foldValue], "U_0" + i + "." + foldValue);
                 }
 
                 i = 0;
                 result.From.Append("(" + st2.ToString() + ") AS " + po.NewAlias + "\r\n");
-                foreach (string forVal in po.FoldValues.Keys)
+                foreach (string foldValue in po.FoldValues.Keys)
                 {
                     i++;
                     result.From.Append("LEFT JOIN (\r\n");
@@ -997,9 +994,9 @@ namespace GuavaData
                     {
                         result.From.Append(kvp.Value + ", ");
                     }
-                    result.From.Append(po.ValCol + " AS " + forVal + "\r\n");
+                    result.From.Append(po.ValCol + " AS " + foldValue + "\r\n");
                     result.From.Append("FROM(" + st2.ToString() + ") " + po.NewAlias + "\r\n");
-                    result.From.Append("WHERE " + po.AttCol + " = '" + forVal + "'\r\n");
+                    result.From.Append("WHERE " + po.AttCol + " = '" + foldValue + "'\r\n");
                     result.From.Append(") AS U_0" + i + "\r\n");
                     result.From.Append("ON ");
                     int count = 0;
@@ -1047,9 +1044,9 @@ namespace GuavaData
                 {
                     result.Add(kvp.Value, kvp.Key);
                 }
-                foreach (string forVal in po.FoldValues.Keys)
+                foreach (string foldValue in po.FoldValues.Keys)
                 {
-                    result.Add(po.FoldValues[forVal], forVal);
+                    result.Add(po.FoldValues[foldValue], foldValue);
                 }
 
                 result.From.Append("(");
@@ -1087,9 +1084,9 @@ namespace GuavaData
                     result.From.Append(kvp.Value + " integer");
                     count++;
                 }
-                foreach (string forVal in po.FoldValues.Keys)
+                foreach (string foldValue in po.FoldValues.Keys)
                 {
-                    result.From.Append(", ").Append(forVal).Append(" text");
+                    result.From.Append(", ").Append(foldValue).Append(" text");
                 }
                 result.From.Append(")");
             }
