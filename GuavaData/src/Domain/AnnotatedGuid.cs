@@ -47,7 +47,7 @@ namespace GuavaData.Domain
     /// Lets form designers save a domain as code by describing which constructor and arguments
     /// rebuild it.
     /// </summary>
-    public class GuavaDomainConverter : TypeConverter /*from TypeConverter*/
+    public class GuavaDomainConverter : TypeConverter
     {
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
