@@ -345,8 +345,7 @@ namespace GuavaData
         {
             Open();
             string[] x = new string[3];
-            DataTable tables;
-            tables = conn.GetSchema("Tables");
+            DataTable tables = conn.GetSchema("Tables");
 
             List<string> tablenames = new List<string>();
 

@@ -388,8 +388,7 @@ namespace GuavaData
             SqlText st = null;
             foreach (string key in fkWorkList)
             {
-                ForeignKey singleTable;
-                singleTable = IsTier1FKSource(key);
+                ForeignKey singleTable = IsTier1FKSource(key);
 
                 if (singleTable != null)
                     st = CreateTier1ForeignKey(singleTable);
